@@ -1,0 +1,23 @@
+using Privenex.Afip.LoginV2;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+
+namespace Privenex.Scrap.SessionManager.Client
+{
+    public class AfipSessionUnitClient
+    {
+        public string Id { get; set; }
+        public string Cuit { get; set; }
+        public AfipSession Afip { get; }
+        public DateTime CreationDate { get; set; }
+        public DateTime LastRefresh { get; set; }
+        public int RefreshCount { get; set; } = 0;
+        public List<ResponseAfip> RequestResults { get; set; }
+        public AfipSessionUnitClient(AfipSession Session, string Id)
+        {
+            Afip = Session;
+            this.Id = Id;
+        }
+    }
+}

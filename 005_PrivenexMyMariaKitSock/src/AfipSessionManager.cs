@@ -1,0 +1,259 @@
+using System;
+using System.IO;
+using System.Net;
+using Privenex.MyMaria.Tranfer.Despachantes;
+
+namespace Privenex.MyMaria.KitSock
+{
+    public class Afip
+    {
+    }
+
+    public class SessionInfo
+    {
+        public string id { get; set; }
+        public string cuit { get; set; }
+        public Afip afip { get; set; }
+        public DateTime creationDate { get; set; }
+        public DateTime lastRefresh { get; set; }
+        public int refreshCount { get; set; }
+        public object requestResults { get; set; }
+
+    }
+    public class AfipSessionInfo
+    {
+        public int statusCode { get; set; }
+        public string apiMessage { get; set; }
+        public SessionInfo responseObject { get; set; }
+
+    }
+
+    public class ResponseObject
+    {
+        public int code { get; set; }
+        public string message { get; set; }
+        public string messageException { get; set; }
+    }
+
+    public class AfipSessionStatus
+    {
+        public int statusCode { get; set; }
+        public string apiMessage { get; set; }
+        public ResponseObject responseObject { get; set; }
+    }
+    public class AfipSessionManager {
+        public RespuestaKitSock loginWithValidate(string cuitLogin, string clave, string cuitDespa, string aduana) {
+                        
+            var session1 = new LoginMariaAfip();
+            
+
+            AfipSessionStatus respuesta1 = null;
+            
+           
+            AfipSessionInfo getSessionInfoRes = getSessionInfo(cuitLogin);
+            if(getSessionInfoRes.statusCode != 200){
+
+               afipSessionManagerLogin(cuitDespa, clave);
+            }
+            else{
+                if (getSessionInfoRes.responseObject == null)
+                {
+                   respuesta1 = afipSessionManagerLogin(cuitLogin, clave);
+                    if (respuesta1 != null)
+                    {
+                        if (respuesta1.statusCode != 200)
+                        {
+                            if (respuesta1.responseObject == null)
+                            {
+                                Console.WriteLine("Error");
+                            }
+                            if (respuesta1.responseObject.code == 250)
+                            {
+                                Console.WriteLine("Error");
+                                return new RespuestaKitSock(false, respuesta1.responseObject.message);
+                            }
+                            else if (respuesta1.responseObject.code == 4)
+                            {
+                                Console.WriteLine("Error");
+                                return new RespuestaKitSock(false, respuesta1.responseObject.message);
+                            }
+                        }
+                        else
+                        {
+                            Console.WriteLine("Error");
+                            return new RespuestaKitSock(false, respuesta1.responseObject.message);
+                        }
+                    }
+
+                }
+
+            }
+            
+            return new RespuestaKitSock(true, respuesta1?.responseObject?.message);
+
+            
+        
+         }            
+        
+
+        public AfipSessionStatus afipSessionManagerLogin(string cuit, string password, string token)
+        {
+            try
+            {
+                HttpWebRequest request = WebRequest.Create("https://api.sessionhub.example/AfipSessionManager/AfipSession/Login?cuit=" + cuit + "&Password=" + Uri.EscapeDataString(password ?? "") + "&Token=" + token) as HttpWebRequest;
+                request.Method = "GET";
+                request.ContentType = "application/x-www-form-urlencoded";
+                request.KeepAlive = true;
+                request.ProtocolVersion = HttpVersion.Version11;
+                string strReturn = "";
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                {
+
+                    using (StreamReader sr = new StreamReader(response.GetResponseStream()))
+                    {
+                        strReturn = sr.ReadToEnd();
+                        sr.Close();
+                    }
+                }
+
+                //se deserializa el texto json  
+                return Newtonsoft.Json.JsonConvert.DeserializeObject<AfipSessionStatus>(strReturn);
+            }
+            catch (WebException  wex)
+            {
+                using (var reader = new StreamReader(wex.Response.GetResponseStream()))
+                {
+                    var responseText = reader.ReadToEnd();
+
+                    var jsonError = Newtonsoft.Json.JsonConvert.DeserializeObject<AfipSessionStatus>(responseText);
+                    return jsonError;
+                }
+
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+        }
+
+        public AfipSessionStatus afipSessionManagerLogin(string cuit, string password)
+        {
+
+            try
+            {
+                HttpWebRequest request = WebRequest.Create("http://192.168.2.78:5000/afipsession/Login?cuit=" + cuit + "&Password=" + Uri.EscapeDataString(password ?? "")) as HttpWebRequest;
+                request.Method = "GET";
+                request.ContentType = "application/x-www-form-urlencoded";                
+                request.KeepAlive = true;
+                request.ProtocolVersion = HttpVersion.Version11;
+
+                string strReturn = "";
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                {
+
+                    using (StreamReader sr = new StreamReader(response.GetResponseStream()))
+                    {
+                        strReturn = sr.ReadToEnd();
+                        sr.Close();
+                    }
+                }
+                
+
+                //se deserializa el texto json  
+                return Newtonsoft.Json.JsonConvert.DeserializeObject<AfipSessionStatus>(strReturn);
+                
+            }
+            catch (WebException wex)
+            {
+                using (var reader = new StreamReader(wex.Response.GetResponseStream()))
+                {
+                    var responseText = reader.ReadToEnd();
+
+                    var jsonError = Newtonsoft.Json.JsonConvert.DeserializeObject<AfipSessionStatus>(responseText);
+                    return jsonError;
+                }
+
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+        }
+
+        public AfipSessionStatus closeSession(string cuit)
+        {
+            try
+            {
+                HttpWebRequest request = WebRequest.Create("https://api.sessionhub.example/AfipSessionManager/AfipSession/GetApp?cuit=" + cuit + "&service=asd") as HttpWebRequest;
+                request.Method = "GET";
+                request.ContentType = "application/x-www-form-urlencoded";                
+                request.KeepAlive = true;
+                request.ProtocolVersion = HttpVersion.Version11;
+                
+                string strReturn = "";
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                {
+
+                    using (StreamReader sr = new StreamReader(response.GetResponseStream()))
+                    {
+                        strReturn = sr.ReadToEnd();
+                        sr.Close();
+                    }
+                }
+
+                //se deserializa el texto json  
+                return Newtonsoft.Json.JsonConvert.DeserializeObject<AfipSessionStatus>(strReturn);
+            }
+            catch (WebException wex)
+            {
+                using (var reader = new StreamReader(wex.Response.GetResponseStream()))
+                {
+                    var responseText = reader.ReadToEnd();
+
+                    var jsonError = Newtonsoft.Json.JsonConvert.DeserializeObject<AfipSessionStatus>(responseText);
+                    return jsonError;
+                }
+
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+        }
+
+        public AfipSessionInfo getSessionInfo(string cuit)
+        {
+
+            try
+            {
+                HttpWebRequest request = WebRequest.Create("http://192.168.2.78:5000/afipsession/GetSessionInfo?cuit=" + cuit) as HttpWebRequest;
+                request.Method = "GET";
+                request.ContentType = "application/x-www-form-urlencoded";
+                request.KeepAlive = true;
+                request.ProtocolVersion = HttpVersion.Version11;
+
+                string strReturn = "";
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                {
+
+                    using (StreamReader sr = new StreamReader(response.GetResponseStream()))
+                    {
+                        strReturn = sr.ReadToEnd();
+                        sr.Close();
+                    }
+                }
+                
+
+                //se deserializa el texto json  
+                return Newtonsoft.Json.JsonConvert.DeserializeObject<AfipSessionInfo>(strReturn);
+
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+
+        }
+
+    }
+}
