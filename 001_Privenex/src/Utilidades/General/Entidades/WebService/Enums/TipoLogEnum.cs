@@ -1,0 +1,10 @@
+namespace Privenex.Utilidades.General.Entidades.WebService.Enums
+{
+    public enum TipoLogEnum
+    {
+        INFO,
+        WARNING,
+        ERROR,
+        Error = ERROR
+    }
+}
