@@ -1,12 +1,12 @@
 // Stand-in for System.Data.SqlClient (SQL Server, which can't run here): the types and members the code calls,
-// each handing on to MySqlConnector 2.4.0 over MariaDB; internal, so each project that compiles it keeps its own copy. Stored procedures become CALL (MySqlConnector binds
+// each handing on to MySqlConnector 2.4.0 over MariaDB. Stored procedures become CALL (MySqlConnector binds
 // parameters by name, '@' stripped); the T-SQL texts "EXEC [proc] @a, @b" and "[proc]" become "CALL proc(@a, @b)".
 using System.Text.RegularExpressions;
 using MySqlConnector;
 
 namespace System.Data.SqlClient
 {
-    internal class SqlConnection : IDisposable
+    public class SqlConnection : IDisposable
     {
         internal readonly MySqlConnection C;
 
@@ -23,7 +23,7 @@ namespace System.Data.SqlClient
         public void Dispose() => C.Dispose();
     }
 
-    internal class SqlTransaction : IDisposable
+    public class SqlTransaction : IDisposable
     {
         internal readonly MySqlTransaction T;
 
@@ -39,7 +39,7 @@ namespace System.Data.SqlClient
         public void Dispose() => T.Dispose();
     }
 
-    internal class SqlCommand : IDisposable
+    public class SqlCommand : IDisposable
     {
         static readonly Regex Exec = new Regex(@"^\s*(?:EXEC(?:UTE)?\s+)?\[([^\]]+)\]\s*(.*?)\s*;?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         readonly MySqlCommand M;
@@ -67,7 +67,7 @@ namespace System.Data.SqlClient
         public void Dispose() => M.Dispose();
     }
 
-    internal class SqlParameterCollection
+    public class SqlParameterCollection
     {
         readonly MySqlParameterCollection L;
         internal SqlParameterCollection(MySqlParameterCollection list) { L = list; }
@@ -87,7 +87,7 @@ namespace System.Data.SqlClient
         }
     }
 
-    internal class SqlParameter
+    public class SqlParameter
     {
         internal readonly MySqlParameter P;
 
@@ -116,7 +116,7 @@ namespace System.Data.SqlClient
         public object Value { get => P.Value; set => P.Value = value; }
     }
 
-    internal class SqlDataReader : IDisposable
+    public class SqlDataReader : IDisposable
     {
         readonly MySqlDataReader R;
         internal SqlDataReader(MySqlDataReader reader) { R = reader; }
@@ -126,7 +126,7 @@ namespace System.Data.SqlClient
         public void Dispose() => R.Dispose();
     }
 
-    internal class SqlDataAdapter : IDisposable
+    public class SqlDataAdapter : IDisposable
     {
         readonly SqlCommand C;
         public SqlDataAdapter(SqlCommand selectCommand) { C = selectCommand; }
