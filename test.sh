@@ -6,8 +6,12 @@ cd "$(dirname "$0")"
 export MONO_IOMAP=all
 bash start.sh services || exit 1
 dotnet build tests/Privenex.Tests/Privenex.Tests.csproj -nodeReuse:false -v q -clp:ErrorsOnly || exit 1
-mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe \
-  tests/Privenex.Tests/bin/Debug/net48/Privenex.Tests.dll 2>&1 | tee /tmp/privenex-tests.log
+# The runner runs in the tests' own folder without an AppDomain, with the tests' settings as its config: in an AppDomain,
+# Mono sometimes hands the code an empty appSettings.
+B=tests/Privenex.Tests/bin/Debug/net48
+cp ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/{xunit.console.exe,xunit.runner.utility.net452.dll,xunit.runner.reporters.net452.dll} $B/
+cp $B/Privenex.Tests.dll.config $B/xunit.console.exe.config
+(cd $B && mono xunit.console.exe Privenex.Tests.dll -noappdomain) 2>&1 | tee /tmp/privenex-tests.log
 rc=${PIPESTATUS[0]}
 line=$(grep -E "Total: [0-9]+" /tmp/privenex-tests.log | tail -1)
 total=$(sed -E 's/.*Total: ([0-9]+).*/\1/' <<<"$line"); errors=$(sed -E 's/.*Errors: ([0-9]+).*/\1/' <<<"$line")

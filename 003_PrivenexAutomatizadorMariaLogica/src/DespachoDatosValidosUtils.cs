@@ -1,4 +1,5 @@
 using Privenex.AutomatizadorMaria.Datos;
+using DA = Privenex.AutomatizadorMaria.Datos.DA;
 using Privenex.AutomatizadorMaria.Modelo.Model;
 using Privenex.AutomatizadorMaria.Modelo.View;
 using Privenex.Utilidades.General;

@@ -35,6 +35,7 @@ namespace Privenex.AutomatizadorMaria.Logica
             {
                 DespachoMaria.DDT.Referencia = ImpoExpoWs.REF;
             }
+            DespachoMaria.ART = Item_ART_DA.Seleccionar(ADTDID: DespachoID);
 
             // Item, package, document and complementary data are loaded only while the automation
             // is not working on the declaration. While it is validating or formalizing, the latest

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using Privenex.MyMaria.Tranfer.Despachantes;
 
 namespace Privenex.MyMaria.KitSock
 {
@@ -141,7 +140,7 @@ namespace Privenex.MyMaria.KitSock
 
             try
             {
-                HttpWebRequest request = WebRequest.Create("http://192.168.2.78:5000/afipsession/Login?cuit=" + cuit + "&Password=" + Uri.EscapeDataString(password ?? "")) as HttpWebRequest;
+                HttpWebRequest request = WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["UrlAfipSessionManager"] + "/afipsession/Login?cuit=" + cuit + "&Password=" + Uri.EscapeDataString(password ?? "")) as HttpWebRequest;
                 request.Method = "GET";
                 request.ContentType = "application/x-www-form-urlencoded";                
                 request.KeepAlive = true;
@@ -226,7 +225,7 @@ namespace Privenex.MyMaria.KitSock
 
             try
             {
-                HttpWebRequest request = WebRequest.Create("http://192.168.2.78:5000/afipsession/GetSessionInfo?cuit=" + cuit) as HttpWebRequest;
+                HttpWebRequest request = WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["UrlAfipSessionManager"] + "/afipsession/GetSessionInfo?cuit=" + cuit) as HttpWebRequest;
                 request.Method = "GET";
                 request.ContentType = "application/x-www-form-urlencoded";
                 request.KeepAlive = true;

@@ -277,7 +277,7 @@ namespace Privenex.MyMaria.KitSock
                 MyLog.getLog("PrivenexMyMariaKitSock").Debug("INI getDeclaracionesOficializadas");
                 RespuestaDespachosOficializados respuesta = new RespuestaDespachosOficializados();
                 KitSockManager kitSocket = new KitSockManager(aduana);
-                SrvBuf respuestaKit = kitSocket.consultaDeclaracionesOficializadas(fechaDesde, fechaHasta, cuitDespa, aduana, cuitImpo);
+                KITSOCK32.SrvBuf respuestaKit = kitSocket.consultaDeclaracionesOficializadas(fechaDesde, fechaHasta, cuitDespa, aduana, cuitImpo);
 
                 if (respuestaKit.GetField(0, 0) == "OK")
                 {
@@ -491,7 +491,7 @@ namespace Privenex.MyMaria.KitSock
                 MyLog.getLog("PrivenexMyMariaKitSock").Debug("INI avisoDeCargaEnviar");
 
                 KitSockManager kitSocket = new KitSockManager(aviso.Aduana);
-                SrvBuf respuestaKit = kitSocket.EnviarAvisoDescarga(aviso);
+                KITSOCK32.SrvBuf respuestaKit = kitSocket.EnviarAvisoDescarga(aviso);
                 RespuestaAvisoDeCarga response = new RespuestaAvisoDeCarga();
                 if (respuestaKit.GetField(0, 0) == "OK")
                 {
@@ -586,7 +586,7 @@ namespace Privenex.MyMaria.KitSock
 
                 RespuestaSubCuenta response = new RespuestaSubCuenta();
                 KitSockManager kitSocket = new KitSockManager(aduana);
-                SrvBuf respuestaKit = kitSocket.getSubCuenta(subCuentaDatos);
+                KITSOCK32.SrvBuf respuestaKit = kitSocket.getSubCuenta(subCuentaDatos);
 
                 if (respuestaKit.GetField(0, 0) == "OK")
                 {
@@ -647,7 +647,7 @@ namespace Privenex.MyMaria.KitSock
                 }
 
                 KitSockManager kitSocket = new KitSockManager(busqueda.Aduana);
-                SrvBuf respuestaKit = kitSocket.getConsultaGarantias(busqueda);
+                KITSOCK32.SrvBuf respuestaKit = kitSocket.getConsultaGarantias(busqueda);
 
                 if (respuestaKit.GetField(0, 0) == "OK")
                 {
@@ -712,7 +712,7 @@ namespace Privenex.MyMaria.KitSock
 
                 RespuestaConsultaBultos response = new RespuestaConsultaBultos();
                 KitSockManager kitSocket = new KitSockManager(aduana);
-                SrvBuf respuestaKit = kitSocket.consultaDeBultosSolapaBultos(manifiesto, puerto, documentoTransporte, aduana);
+                KITSOCK32.SrvBuf respuestaKit = kitSocket.consultaDeBultosSolapaBultos(manifiesto, puerto, documentoTransporte, aduana);
                 if (respuestaKit.GetField(0, 0) == "OK")
                 {
                     response.setResultado(true, "OK", "OK");
@@ -758,7 +758,7 @@ namespace Privenex.MyMaria.KitSock
 
                 RespuestaConsultaManifiestos response = new RespuestaConsultaManifiestos();
                 KitSockManager kitSocket = new KitSockManager(aduana);
-                SrvBuf respuestaKit = kitSocket.consultaDeBultosManifiesto(puerto, documentoTransporte, aduana);
+                KITSOCK32.SrvBuf respuestaKit = kitSocket.consultaDeBultosManifiesto(puerto, documentoTransporte, aduana);
                 if (respuestaKit.GetField(0, 0) == "OK")
                 {
                     response.setResultado(true, "OK", "OK");
@@ -917,7 +917,7 @@ namespace Privenex.MyMaria.KitSock
 
                 RespuestaConsultaTablaMAG response = new RespuestaConsultaTablaMAG();
                 KitSockManager kitSocket = new KitSockManager(aduana);
-                SrvBuf respuestaKit = kitSocket.getTabla("MAG");
+                KITSOCK32.SrvBuf respuestaKit = kitSocket.getTabla("MAG");
                 if (respuestaKit.GetField(0, 0) == "OK")
                 {
                     response.setResultado(true, "OK", "OK");

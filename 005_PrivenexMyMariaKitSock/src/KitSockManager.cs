@@ -58,7 +58,7 @@ namespace Privenex.MyMaria.KitSock
         public RespuestaKitSock loginMaria(TokenKitLogin tokenKit) {
             try {
                 MyLog.getLog("PrivenexMyMariaKitSock").Debug("INI loginMaria");
-                SrvBuf srv = null;
+                KITSOCK32.SrvBuf srv = null;
 
                 srv = getSrvBuf();
                 srv.Service = "sd_conexion";
@@ -110,12 +110,11 @@ namespace Privenex.MyMaria.KitSock
             
         }
 
-        public SrvBuf getSrvBuf() {
+        public KITSOCK32.SrvBuf getSrvBuf() {
             try
             {
                 MyLog.getLog("PrivenexMyMariaKitSock").Debug("INI getSrvBuf");
-                SrvBuf srv = (SrvBuf)Activator.CreateInstance(Marshal.GetTypeFromCLSID(
-              new Guid("C96F7B7B-51DE-4D7F-828C-6FB930B2360C")));
+                KITSOCK32.SrvBuf srv = new KITSOCK32.SrvBuf();
                 srv.FinBuffer = 1;
                 srv.Clear();
                 srv.Host = _host.HostName;
@@ -135,13 +134,12 @@ namespace Privenex.MyMaria.KitSock
         }
 
 
-        public SrvBuf getSrvBufTabla()
+        public KITSOCK32.SrvBuf getSrvBufTabla()
         {
             try
             {
                 MyLog.getLog("PrivenexMyMariaKitSock").Debug("INI getSrvBuf");
-                SrvBuf srv = (SrvBuf)Activator.CreateInstance(Marshal.GetTypeFromCLSID(
-              new Guid("C96F7B7B-51DE-4D7F-828C-6FB930B2360C")));
+                KITSOCK32.SrvBuf srv = new KITSOCK32.SrvBuf();
                 srv.FinBuffer = 1;
                 srv.Clear();
                 srv.Host = _host.HostName;
@@ -160,11 +158,11 @@ namespace Privenex.MyMaria.KitSock
             }
         }
 
-        public SrvBuf avisoDeCargaConsulta(String despacho, String aduana) {
+        public KITSOCK32.SrvBuf avisoDeCargaConsulta(String despacho, String aduana) {
             try
             {
                 MyLog.getLog("PrivenexMyMariaKitSock").Debug("INI avisoDeCargaConsulta");
-                SrvBuf srv = null;
+                KITSOCK32.SrvBuf srv = null;
 
                 srv = getSrvBuf();
                 srv.Service = "sd_acar";
@@ -188,12 +186,12 @@ namespace Privenex.MyMaria.KitSock
         }
 
 
-        public SrvBuf getCaratula(String despacho, String aduana)
+        public KITSOCK32.SrvBuf getCaratula(String despacho, String aduana)
         {
             try
             {
                 MyLog.getLog("PrivenexMyMariaKitSock").Debug("INI getCaratula");
-                SrvBuf srv = null;
+                KITSOCK32.SrvBuf srv = null;
 
                 srv = getSrvBuf();
                 srv.Service = "sd_acar";
@@ -216,12 +214,12 @@ namespace Privenex.MyMaria.KitSock
             }
         }
 
-        public SrvBuf getRetC(String despacho, String cuitDespa)
+        public KITSOCK32.SrvBuf getRetC(String despacho, String cuitDespa)
         {
             try
             {
                 MyLog.getLog("PrivenexMyMariaKitSock").Debug("INI getRetC");
-                SrvBuf srv = null;
+                KITSOCK32.SrvBuf srv = null;
 
                 srv = getSrvBuf();
                 srv.Service = "sd_nrec";
@@ -247,11 +245,11 @@ namespace Privenex.MyMaria.KitSock
             }
         }
 
-        public SrvBuf consultaDeBultosSolapaBultos(String manifiesto, String puerto, String documentoTransporte, String aduana) {
+        public KITSOCK32.SrvBuf consultaDeBultosSolapaBultos(String manifiesto, String puerto, String documentoTransporte, String aduana) {
             try
             {
                 MyLog.getLog("PrivenexMyMariaKitSock").Debug("INI consultaDeBultosSolapaBultos");
-                SrvBuf srv = null;
+                KITSOCK32.SrvBuf srv = null;
 
                 srv = getSrvBuf();
                 srv.Service = "sd_lineas";
@@ -279,12 +277,12 @@ namespace Privenex.MyMaria.KitSock
 
         }
 
-        public SrvBuf consultaDeBultosManifiesto(String puerto, String documentoTransporte, String aduana)
+        public KITSOCK32.SrvBuf consultaDeBultosManifiesto(String puerto, String documentoTransporte, String aduana)
         {
             try
             {
                 MyLog.getLog("PrivenexMyMariaKitSock").Debug("INI consultaDeBultos");
-                SrvBuf srv = null;
+                KITSOCK32.SrvBuf srv = null;
 
                 srv = getSrvBuf();
                 srv.Service = "sd_mani";
@@ -310,13 +308,13 @@ namespace Privenex.MyMaria.KitSock
 
         }
 
-        public SrvBuf obtenerRetI(String despacho, String codigodespa, String item)
+        public KITSOCK32.SrvBuf obtenerRetI(String despacho, String codigodespa, String item)
         {
             try
             {
 
                 MyLog.getLog("PrivenexMyMariaKitSock").Debug("INI obtenerRetI");
-                SrvBuf srv = getSrvBuf();
+                KITSOCK32.SrvBuf srv = getSrvBuf();
                 srv.Clear();
                 srv.Service = "sd_nrec";
                 srv.SetField(0, 0, "ART");
@@ -338,12 +336,12 @@ namespace Privenex.MyMaria.KitSock
             }
         }
 
-        public SrvBuf consultaDeclaracionesOficializadas(String fechaDesde, String fechaHasta, String cuitDespa, String aduana, String cuitImpo)
+        public KITSOCK32.SrvBuf consultaDeclaracionesOficializadas(String fechaDesde, String fechaHasta, String cuitDespa, String aduana, String cuitImpo)
         {
             try
             {
                 MyLog.getLog("PrivenexMyMariaKitSock").Debug("INI consultaDeclaracionesOficializadas");
-                SrvBuf srv = null;
+                KITSOCK32.SrvBuf srv = null;
 
                 srv = getSrvBuf();
                 srv.Service = "sd_consddt";
@@ -377,12 +375,12 @@ namespace Privenex.MyMaria.KitSock
         }
 
 
-        public SrvBuf EnviarAvisoDescarga(AvisoDeCarga aviso)
+        public KITSOCK32.SrvBuf EnviarAvisoDescarga(AvisoDeCarga aviso)
         {
             try
             {
                 MyLog.getLog("PrivenexMyMariaKitSock").Debug("INI EnviarAvisoDescarga");
-                SrvBuf srv = null;
+                KITSOCK32.SrvBuf srv = null;
 
                 srv = getSrvBuf();
                 srv.Service = "sd_avc";
@@ -422,7 +420,7 @@ namespace Privenex.MyMaria.KitSock
 
 
         }
-        public void logSrvCall(SrvBuf srv)
+        public void logSrvCall(KITSOCK32.SrvBuf srv)
         {
 
 
@@ -444,12 +442,12 @@ namespace Privenex.MyMaria.KitSock
 
         }
 
-        public SrvBuf getCancelacionSaldo(String despacho, int item, int subitem)
+        public KITSOCK32.SrvBuf getCancelacionSaldo(String despacho, int item, int subitem)
         {
             try
             {
                 MyLog.getLog("PrivenexMyMariaKitSock").Debug("INI getCancelacionSaldo");
-                SrvBuf srv = null;
+                KITSOCK32.SrvBuf srv = null;
 
                 srv = getSrvBuf();
                 srv.Service = "sd_canc";
@@ -473,12 +471,12 @@ namespace Privenex.MyMaria.KitSock
             }
         }
 
-        public SrvBuf getConsultaGarantias(BusquedaGarantias b)
+        public KITSOCK32.SrvBuf getConsultaGarantias(BusquedaGarantias b)
         {
             try
             {
                 MyLog.getLog("PrivenexMyMariaKitSock").Debug("INI getConsultaGarantias");
-                SrvBuf srv = null;
+                KITSOCK32.SrvBuf srv = null;
 
                 srv = getSrvBuf();
                 srv.Service = "sd_consgar";
@@ -506,12 +504,12 @@ namespace Privenex.MyMaria.KitSock
             }
         }
 
-        public SrvBuf getSubCuenta(SubCuentaDatos subCuenta)
+        public KITSOCK32.SrvBuf getSubCuenta(SubCuentaDatos subCuenta)
         {
             try
             {
                 MyLog.getLog("PrivenexMyMariaKitSock").Debug("INI getSubCuenta");
-                SrvBuf srv = null;
+                KITSOCK32.SrvBuf srv = null;
 
                 srv = getSrvBuf();
                 srv.Service = "sd_ccm";
@@ -539,12 +537,12 @@ namespace Privenex.MyMaria.KitSock
             }
         }
 
-        public SrvBuf getDatosCuitIE(String cuitIE)
+        public KITSOCK32.SrvBuf getDatosCuitIE(String cuitIE)
         {
             try
             {
                 MyLog.getLog("PrivenexMyMariaKitSock").Debug("INI getSubCuenta");
-                SrvBuf srv = null;
+                KITSOCK32.SrvBuf srv = null;
 
                 srv = getSrvBuf();
                 srv.Service = "sd_ipr";
@@ -566,12 +564,12 @@ namespace Privenex.MyMaria.KitSock
             }
         }
 
-        public SrvBuf getTabla(string tabla)
+        public KITSOCK32.SrvBuf getTabla(string tabla)
         {
             try
             {
                 MyLog.getLog("PrivenexMyMariaKitSock").Debug("INI getCancelacionSaldo");
-                SrvBuf srv = null;
+                KITSOCK32.SrvBuf srv = null;
 
                 srv = getSrvBuf();
                 srv.Service = "sg_tele2";

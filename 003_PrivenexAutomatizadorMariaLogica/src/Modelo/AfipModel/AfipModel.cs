@@ -1,0 +1,30 @@
+namespace Privenex.AutomatizadorMaria.Modelo.AfipModel
+{
+    /// <summary>Estado de un archivo de despacho subido, como lo devuelve la API.</summary>
+    public class EstadoArchivo
+    {
+        public string Nombre { get; set; }
+        public string IEXT { get; set; }
+        public string Subregimen { get; set; }
+        public string Aduana { get; set; }
+        public int? Progreso { get; set; }
+        public string DescripcionProgreso { get; set; }
+        public string Error { get; set; }
+    }
+
+    /// <summary>Conversión de licencia como la devuelve la API.</summary>
+    public class ConversionLicenciaApi
+    {
+        public int ID { get; set; }
+        public int? AutomatizadorMaria_DDTID { get; set; }
+        public string CuitDespachante { get; set; }
+        public string NroDespacho { get; set; }
+        public string Subregimen { get; set; }
+        public int EstadoConversionLicenciaID { get; set; }
+        public string EstadoConversionLicencia { get; set; }
+        public string Error { get; set; }
+        public int? Progreso { get; set; }
+        public string DescripcionProgreso { get; set; }
+        public string UserId { get; set; }
+    }
+}
