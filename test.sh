@@ -4,7 +4,7 @@
 set -uo pipefail
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
-bash start.sh services || exit 1
+bash start.sh || exit 1
 dotnet build tests/Privenex.Tests/Privenex.Tests.csproj -nodeReuse:false -v q -clp:ErrorsOnly || exit 1
 # The runner runs in the tests' own folder without an AppDomain, with the tests' settings as its config: in an AppDomain,
 # Mono sometimes hands the code an empty appSettings.

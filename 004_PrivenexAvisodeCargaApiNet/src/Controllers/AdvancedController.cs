@@ -1,5 +1,4 @@
 using Privenex.Afip.LoginV2;
-using Privenex.Afip.LoginV2.Entidades;
 using Privenex.AutomatizadorMaria.Datos.DA;
 using Privenex.AutomatizadorMaria.Datos.DA.Despacho;
 using Privenex.AutomatizadorMaria.Datos.MariaDA;
@@ -15,7 +14,6 @@ using Privenex.AvisodeCargaApiNet.Models;
 using Privenex.Scrap.AfipShared.CoreLib;
 using Privenex.Util.Log;
 using Privenex.Utilidades.General;
-using Privenex.Utilidades.General.Entidades.Grilla;
 using Privenex.Utilidades.General.Entidades.Login;
 using System;
 using System.Collections.Generic;

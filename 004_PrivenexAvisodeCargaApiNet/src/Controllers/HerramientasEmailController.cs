@@ -314,7 +314,7 @@ body.AppendLine("</html>");
                     mailMessage.Subject = correo.Asunto;
                     mailMessage.IsBodyHtml = true;
 
-                    string connectionString2 = "Password = <db-password>; Persist Security Info = True; User ID =as; Data Source = 192.168.2.78\\SQLExpress; Initial Catalog = PrivenexAvisodeCarga; ";
+                    string connectionString2 = ConfigurationManager.AppSettings["CadenaConeccion"];
                     string query2 = "[sp_AvisosdeRecientementeRealizados_HTML]";
 
                     string body2 = @"
@@ -375,7 +375,7 @@ body.AppendLine("</html>");
                     mailMessage.Subject = Asunto;
                     mailMessage.IsBodyHtml = true;
 
-                    string connectionString2 = "Password = <db-password>; Persist Security Info = True; User ID =as; Data Source = 192.168.2.78\\SQLExpress; Initial Catalog = PrivenexAvisodeCarga; ";
+                    string connectionString2 = ConfigurationManager.AppSettings["CadenaConeccion"];
                     string query2 = "EXEC [sp_NotificacionDepositoSCM_HTML] @NumeroDeposito, @Generadorid";
                     SqlParameter[] parametros2 = new SqlParameter[]
                     {
@@ -445,7 +445,7 @@ body.AppendLine("</html>");
                     mailMessage.Subject = Asunto;
                     mailMessage.IsBodyHtml = true;
 
-                    string connectionString2 = "Password = <db-password>; Persist Security Info = True; User ID =as; Data Source = 192.168.2.78\\SQLExpress; Initial Catalog = PrivenexAvisodeCarga; ";
+                    string connectionString2 = ConfigurationManager.AppSettings["CadenaConeccion"];
                     string query2 = "EXEC [sp_NotificacionCierreIngresoDeposito_HTML] @DocumentoTransporte, @Aduana, @Manifiesto";
                     SqlParameter[] parametros2 = new SqlParameter[]
                     {

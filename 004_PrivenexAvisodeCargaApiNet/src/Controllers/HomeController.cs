@@ -35,7 +35,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
 
                 //sending api request for generating token 
                 //it requires username and password to generate token 
-                Res = await client.GetAsync("Account/ValidLogin?userName=admin&userPassword=1234");
+                Res = await client.PostAsync("api/Account/ValidLogin", new StringContent(JsonConvert.SerializeObject(new ParamLogin { UserName = "admin", Password = "1234" }), System.Text.Encoding.UTF8, "application/json"));
 
 
 
@@ -45,7 +45,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
                     //Storing the response details recieved from web api   
                     var Response = Res.Content.ReadAsStringAsync().Result;
                     //Deserializing the token recieved from web api  
-                    tokenBased = JsonConvert.DeserializeObject<string>(Response);
+                    tokenBased = JsonConvert.DeserializeObject<SetTokens>(Response).AccessToken;
                 }
             }
 

@@ -1,7 +1,5 @@
-using Privenex.AvisodeCargaApiNet.Productivo.Constants;
 using Privenex.MyMaria.KitSock;
 using Privenex.Util.Log;
-using Privenex.JaldeMex.CoreLib.Utilidades;
 using log4net.Appender;
 using log4net.Repository.Hierarchy;
 using Newtonsoft.Json;
@@ -12,7 +10,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Web.Hosting;
 using System.Web.Http;
-using System.Web.Http.Cors;
 
 namespace Privenex.AvisodeCargaApiNet.Controllers
 {

@@ -1,12 +1,11 @@
 using Privenex.AutomatizadorMaria.Datos;
-using Privenex.AvisodeCargaApiNet.Productivo.Constants;
 using Privenex.MyMaria.KitSock;
 using Privenex.Scrap.Ratificacion.CoreApp;
 using Privenex.Scrap.SessionManager.Client;
 using Privenex.JaldeMex.CoreLib.Models;
 using Privenex.Utilidades.General;
 using Privenex.Utilidades.General.Entidades;
-using Privenex.Util.Log;
+using Log = Privenex.Util.Log;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using Newtonsoft.Json.Converters;

@@ -8,7 +8,7 @@ using Privenex.MyMaria.KitSock;
 using Privenex.Util.Log;
 using Privenex.AvisodeCargaApiNet.Controllers;
 using Newtonsoft.Json;
-using HerramientasEmailController;
+using static Privenex.AvisodeCargaApiNet.Controllers.HerramientasEmailController;
 
 namespace Privenex.AvisodeCargaApiNet.Controllers
 {

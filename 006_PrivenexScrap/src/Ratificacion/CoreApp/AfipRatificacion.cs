@@ -11,7 +11,6 @@ using System.Linq;
 using System.Net;
 using HtmlAgilityPack;
 using System.Runtime.CompilerServices;
-using Privenex.JaldeMex.CoreLib.Util;
 
 namespace Privenex.Scrap.Ratificacion.CoreApp
 {
@@ -51,7 +50,7 @@ namespace Privenex.Scrap.Ratificacion.CoreApp
 					return false;
 				}
 
-				var app = afipSessionApi.GetApp(Ratificacion.CuitLogin, "gestion_raf", passSesion: Ratificacion.PassLogin);
+				var app = afipSessionApi.GetApp(Ratificacion.CuitLogin, "gestion_raf", Password: Ratificacion.PassLogin);
 				if (app.ParsedResponse.StatusCode != System.Net.HttpStatusCode.OK)
 				{
 					Ratificacion.ResultMessage = $"Failed to retrieve app gestion_raf for {Ratificacion.CuitLogin}";
@@ -142,7 +141,7 @@ namespace Privenex.Scrap.Ratificacion.CoreApp
 				}
 				rs.FoundSession = true;
 
-				var app = afipSessionApi.GetApp(Ratificacion.CuitLogin, "gestion_raf", passSesion: Ratificacion.PassLogin);
+				var app = afipSessionApi.GetApp(Ratificacion.CuitLogin, "gestion_raf", Password: Ratificacion.PassLogin);
 				if (app.ParsedResponse.StatusCode != System.Net.HttpStatusCode.OK)
 				{
 					Ratificacion.ResultMessage = $"Failed to retrieve app gestion_raf for {Ratificacion.CuitLogin}";

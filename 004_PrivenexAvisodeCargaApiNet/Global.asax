@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="Privenex.AvisodeCargaApiNet.WebApiApplication" Language="C#" %>
