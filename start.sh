@@ -4,6 +4,7 @@
 # "start.sh services" starts only MariaDB and the stand-ins.
 set -euo pipefail
 cd "$(dirname "$0")"
+exec 3>&-  # a caller's lock (flock FILE start.sh holds it on fd 3) must not stay open in the servers started here
 export MONO_IOMAP=all PRIVENEX_HOME=${PRIVENEX_HOME:-/srv/privenex}
 WEB=004_PrivenexAvisodeCargaApiNet
 

@@ -73,10 +73,11 @@ namespace Privenex.AutomatizadorMaria.Datos.DA
             BaseDA.Ejecutar("UPDATE AutomatizadorMaria_DDT SET " + string.Join(", ", Columnas.Select(C => C + " = @" + C)) + " WHERE ID = @ID", Parametros.ToArray());
         }
 
-        /// <summary>Borra la carátula con su historial, ventanas y documentos a presentar (el resto lo borran sus DA).</summary>
+        /// <summary>Borra la carátula con su historial, ventanas, cuentas de terceros y documentos a presentar (el resto lo borran sus DA).</summary>
         public static void Eliminar(int ID)
         {
             BaseDA.Ejecutar("DELETE FROM HistorialAcciones WHERE AutomatizadorMaria_DDTID = @ID; DELETE FROM VentanaMaria WHERE AutomatizadorMaria_DDTID = @ID; " +
+                "DELETE FROM AutomatizadorMaria_TRC WHERE AutomatizadorMaria_DDTID = @ID; " +
                 "DELETE FROM Despacho_Documentos WHERE AutomatizadorMaria_DDTID = @ID; DELETE FROM AutomatizadorMaria_DDT WHERE ID = @ID", BaseDA.P("@ID", ID));
         }
     }
