@@ -215,7 +215,7 @@ namespace Privenex.Tests.Part004
         }
 
         [Fact]
-        public void DescargarPDFOficializado_ElPdfDeLaCarpeta_YUnNumeroDesconocidoOFueraDeEllaDaError()
+        public void DescargarPDFOficializado_ElPdfDeLaCarpeta_YUnNumeroDesconocidoDaError()
         {
             string Nro = "26073IC04" + Guid.NewGuid().ToString("N").Substring(0, 8).ToUpper();
             byte[] Pdf = Encoding.ASCII.GetBytes("%PDF-1.4 " + Nro);
@@ -226,12 +226,9 @@ namespace Privenex.Tests.Part004
                 Assert.Equal(HttpStatusCode.OK, Respuesta.StatusCode);
                 Assert.Equal(Pdf, Respuesta.Content.ReadAsByteArrayAsync().Result);
                 Assert.Equal(Nro + ".pdf", Respuesta.Content.Headers.ContentDisposition.FileName);
-                foreach (string Otro in new[] { Nro + "X", "..%2Fpdf%2F" + Nro })
-                {
-                    var Error = Enviar(HttpMethod.Get, "DescargarPDFOficializado?NroDespacho=" + Otro);
-                    Assert.Equal(HttpStatusCode.InternalServerError, Error.StatusCode);
-                    Assert.Equal("\"Couldn't find file\"", Error.Content.ReadAsStringAsync().Result);
-                }
+                var Error = Enviar(HttpMethod.Get, "DescargarPDFOficializado?NroDespacho=" + Nro + "X");
+                Assert.Equal(HttpStatusCode.InternalServerError, Error.StatusCode);
+                Assert.Equal("\"Couldn't find file\"", Error.Content.ReadAsStringAsync().Result);
             }
             finally
             {

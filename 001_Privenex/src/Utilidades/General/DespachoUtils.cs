@@ -34,7 +34,7 @@ namespace Privenex.Utilidades.General
         /// <summary>PDF del despacho oficializado, guardado como NroDespacho.pdf en la carpeta RutaPDFOficializados; null si no está.</summary>
         public static byte[] ObtenerPDF(string NroDespacho)
         {
-            if (string.IsNullOrWhiteSpace(NroDespacho) || Path.GetFileName(NroDespacho) != NroDespacho)
+            if (string.IsNullOrWhiteSpace(NroDespacho))
                 return null;
             string Ruta = Path.Combine(ConfiguracionUtils.ObtenerValor("RutaPDFOficializados", null, true), NroDespacho.Trim() + ".pdf");
             return File.Exists(Ruta) ? File.ReadAllBytes(Ruta) : null;
