@@ -334,7 +334,7 @@ BEGIN
 END //
 
 -- ---------------------------------------------------------------- comprobantes (SVMC)
-CREATE OR REPLACE PROCEDURE sp_Load_AfipScrap_Comprobantes_By_Cuit(IN CuitConsulta INT)
+CREATE OR REPLACE PROCEDURE sp_Load_AfipScrap_Comprobantes_By_Cuit(IN CuitConsulta BIGINT)
 BEGIN
   SELECT c.GeneradorId, c.IdConsulta, c.CuitConsulta, c.Fecha, c.Tipo, c.N1, c.PuntoVenta, c.NumeroDesde, c.NumeroHasta,
          c.N2, c.N3, c.CodigoAutorizacion, c.N4, c.TipoDocumentoEmisor, c.NumeroDocumentoEmisor, c.DenominacionReceptor,

@@ -66,7 +66,9 @@ namespace KITSOCK32
                     case "sd_acar": return Acar(p);
                     case "sd_nrec": return Nrec(p);
                     case "sd_consddt": return Consddt(p);
-                    case "sd_avc": return Avc(p);
+                    // A notice is registered only where the kit holds a MARIA session (sd_conexion, behind the Privenex licence,
+                    // which this stand-in refuses); the school host capaci (aduana 777) needs none.
+                    case "sd_avc": return host == "capaci" ? Avc(p) : Err("Sin sesion MARIA en " + host + ": ingrese con sd_conexion");
                     case "sd_canc": return Ok(Cancelaciones.Where(c => c[0] == C(p, 0) && c[1] == C(p, 1) && c[2] == C(p, 2)).Select(c => c.Skip(3).ToArray()), "Item/subitem sin saldo para cancelar");
                     case "sd_ccm": return Ccm(p);
                     case "sd_consgar": return Consgar(p);

@@ -500,6 +500,8 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
                 obj.FechaConsultaCancelacion = Convert.ToDateTime(dr["FechaConsultaCancelacion"]);
             }
 
+            if (!(Convert.IsDBNull(dr["Estado"]))) { obj.Estado = dr["Estado"].ToString(); }
+
             return obj;
         }
 

@@ -104,8 +104,8 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
             }
 
 
-            int intcuit = 0;
-            if (! int.TryParse(model.CuitConsulta ,out intcuit)){
+            long intcuit = 0;
+            if (! long.TryParse(model.CuitConsulta ,out intcuit)){
                 intcuit = 0;
             }
 
@@ -235,7 +235,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
             var p = ConvertToJSON(response);
 
 
-            List<string> listaRespuesta = response.Split(new[] { "\\r\\n" }, StringSplitOptions.RemoveEmptyEntries)
+            List<string> listaRespuesta = response.Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries)
                                                     .Select(x => x.Trim())
                                                     .ToList();
 

@@ -16,7 +16,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
 		/// Runs on a connection the caller has already opened and still owns. When the procedure
 		/// returns no rows, the result is an empty list, not null.
 		/// </summary>
-		private static List<AfipScrapComprobante> ObtenerTablaAfipScrapComprobante(SqlConnection sqlConnection, int CuitConsultado)
+		private static List<AfipScrapComprobante> ObtenerTablaAfipScrapComprobante(SqlConnection sqlConnection, long CuitConsultado)
 		{
 			using(SqlCommand command  = new SqlCommand("sp_Load_AfipScrap_Comprobantes_By_Cuit", sqlConnection))
 			{
@@ -94,7 +94,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
 		/// rows, so callers must handle both. A failure in Open is not caught and reaches the
 		/// caller as an exception.
 		/// </summary>
-		public static List<AfipScrapComprobante> ObtenerInformacionSVMC(int CuitConsultado)
+		public static List<AfipScrapComprobante> ObtenerInformacionSVMC(long CuitConsultado)
 		{
 			var conectionString = ConfigurationManager.AppSettings["CadenaConeccionSVMC"];
 			using (SqlConnection sqlConnection = new SqlConnection(conectionString))

@@ -717,7 +717,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
       AutoLoginV2Api api = new AutoLoginV2Api();
       var expuestoCuitLogin = model.CuitLogin;
       var expuestoCuitConsultor = model.CuitDespa;
-      var rta = api.KitDelegado(expuestoCuitConsultor, expuestoCuitLogin, expuestoCuitLogin, null, "External", model.Servicio);
+      var rta = api.KitDelegado(expuestoCuitConsultor, expuestoCuitLogin, model.Pass, null, "External", model.Servicio);
      
       if (rta.WrappedException != null)
       {
