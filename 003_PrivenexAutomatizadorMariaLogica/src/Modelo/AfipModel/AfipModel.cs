@@ -13,18 +13,7 @@ namespace Privenex.AutomatizadorMaria.Modelo.AfipModel
     }
 
     /// <summary>Conversión de licencia como la devuelve la API.</summary>
-    public class ConversionLicenciaApi
+    public class ConversionLicenciaApi : Privenex.AutomatizadorMaria.Modelo.Model.ConversionLicencia
     {
-        public int ID { get; set; }
-        public int? AutomatizadorMaria_DDTID { get; set; }
-        public string CuitDespachante { get; set; }
-        public string NroDespacho { get; set; }
-        public string Subregimen { get; set; }
-        public int EstadoConversionLicenciaID { get; set; }
-        public string EstadoConversionLicencia { get; set; }
-        public string Error { get; set; }
-        public int? Progreso { get; set; }
-        public string DescripcionProgreso { get; set; }
-        public string UserId { get; set; }
     }
 }
