@@ -9,7 +9,7 @@ dotnet build tests/Privenex.Tests/Privenex.Tests.csproj -nodeReuse:false -v q -c
 # The runner runs in the tests' own folder without an AppDomain, with the tests' settings as its config: in an AppDomain,
 # Mono sometimes hands the code an empty appSettings.
 B=tests/Privenex.Tests/bin/Debug/net48
-cp ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/{xunit.console.exe,xunit.runner.utility.net452.dll,xunit.runner.reporters.net452.dll} $B/
+cp "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/{xunit.console.exe,xunit.runner.utility.net452.dll,xunit.runner.reporters.net452.dll} $B/
 cp $B/Privenex.Tests.dll.config $B/xunit.console.exe.config
 (cd $B && mono xunit.console.exe Privenex.Tests.dll -noappdomain) 2>&1 | tee /tmp/privenex-tests.log
 rc=${PIPESTATUS[0]}
