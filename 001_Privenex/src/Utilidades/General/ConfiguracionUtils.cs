@@ -8,10 +8,10 @@ namespace Privenex.Utilidades.General
         /// <summary>Proyecto que consulta la configuración; viaja en la identificación de la aplicación.</summary>
         public static string ProyectoOrigen { get; set; }
 
-        /// <summary>URL base (terminada en '/') del servicio de login y configuración.</summary>
+        /// <summary>URL base (terminada en '/') del servicio de login y configuración (setting UrlLogin).</summary>
         public static string ObtenerUrlLogin(bool Seguro)
         {
-            string url = ObtenerValor(Seguro ? "UrlLoginSeguro" : "UrlLogin") ?? ObtenerValor("UrlLogin");
+            string url = ObtenerValor("UrlLogin");
             return url != null && !url.EndsWith("/") ? url + "/" : url;
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using log4net;
 using Privenex.Util.Log;
 using Privenex.Utilidades.General.Entidades.WebService.Enums;
@@ -12,8 +13,7 @@ namespace Privenex.Utilidades.General
             string Clase = null, string Metodo = null, string Equipo = null, Exception exception = null)
         {
             ILog log = MyLog.getLog(Proyecto ?? ConfiguracionUtils.ProyectoOrigen ?? "Privenex");
-            string texto = string.Join(" | ", new[] { Mensaje, Detalle, Usuario, Clase, Metodo, Equipo });
-            texto = texto.Trim(' ', '|');
+            string texto = string.Join(" | ", new[] { Mensaje, Detalle, Usuario, Clase, Metodo, Equipo }.Where(t => !string.IsNullOrEmpty(t)));
             switch (Tipo)
             {
                 case TipoLogEnum.ERROR: log.Error(texto, exception); break;
