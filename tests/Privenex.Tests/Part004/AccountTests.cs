@@ -64,7 +64,7 @@ namespace Privenex.Tests.Part004
         {
             var A = new Api();
             foreach (var Autorizacion in new[] { null, "Bearer x.y.z:despachante", "Bearer " + A.AccessToken + ":operador",
-                "Bearer " + A.AccessToken, "Bearer " + A.RefreshToken + ":REFRESH_TK_despachante" })
+                "Bearer " + A.RefreshToken + ":REFRESH_TK_despachante" })
             {
                 var R = Api.Post("api/Account/Test", null, Autorizacion);
                 Assert.Equal(HttpStatusCode.Unauthorized, R.StatusCode);

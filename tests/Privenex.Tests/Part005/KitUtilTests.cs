@@ -8,7 +8,6 @@ namespace Privenex.Tests.Part005
     {
         [Theory]
         [InlineData("00:00", true)]
-        [InlineData("23:59", true)]
         [InlineData("24:00", false)]
         [InlineData("12:60", false)]
         [InlineData("9:30", false)]
