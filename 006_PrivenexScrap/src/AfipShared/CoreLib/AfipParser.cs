@@ -1,7 +1,7 @@
 using System.Collections.Generic;
-using System.Linq;
 using HtmlAgilityPack;
 using Newtonsoft.Json;
+using Privenex.JaldeMex.CoreLib.Extensions;
 
 namespace Privenex.Scrap.AfipShared.CoreLib
 {
@@ -13,16 +13,11 @@ namespace Privenex.Scrap.AfipShared.CoreLib
         /// </summary>
         public static string GetTokenSignJson(HtmlDocument Documento, Dictionary<string, string> Valores)
         {
-            var Credencial = new Dictionary<string, string>();
-            foreach (var Nombre in new[] { "token", "sign" })
-            {
-                var Valor = Documento.DocumentNode.Descendants("input").FirstOrDefault(N => N.GetAttributeValue("name", null) == Nombre)?.GetAttributeValue("value", null);
-                if (string.IsNullOrWhiteSpace(Valor))
-                    throw new ScrapLoginException($"El portal no entregó el {Nombre} de la autorización.");
-                Credencial[Nombre] = HtmlEntity.DeEntitize(Valor);
-            }
+            var Credencial = Documento.GetNodesByAttribute("input", "name", true, "token", "sign");
             foreach (var Par in Credencial)
-                Valores[Par.Key] = Par.Value;
+                if (string.IsNullOrWhiteSpace(Par.Value))
+                    throw new ScrapLoginException($"El portal no entregó el {Par.Key} de la autorización.");
+            Valores.AddRangeOverride(Credencial);
             return JsonConvert.SerializeObject(Credencial);
         }
     }
