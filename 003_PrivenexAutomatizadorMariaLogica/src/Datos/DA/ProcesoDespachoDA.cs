@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Data.SqlClient;
 using Privenex.AutomatizadorMaria.Datos.Modelo;
 using Privenex.AutomatizadorMaria.Modelo.Model;
 
@@ -10,16 +9,11 @@ namespace Privenex.AutomatizadorMaria.Datos.DA
     /// <summary>Procesos del automatizador sobre despachos (tabla ProcesoDespacho).</summary>
     public static class ProcesoDespachoDA
     {
-        internal static ProcesoDespacho Cargar(SqlDataReader L)
-        {
-            return new ProcesoDespacho { ID = (int)BaseDA.Entero(L["ID"]), Terminal = (int)BaseDA.Entero(L["Terminal"]) };
-        }
-
         /// <summary>Procesos (del despacho dado), el último primero.</summary>
         public static List<ProcesoDespacho> Seleccionar(int? DespachoID = null)
         {
             return BaseDA.Seleccionar("SELECT * FROM ProcesoDespacho WHERE (@DespachoID IS NULL OR AutomatizadorMaria_DDTID = @DespachoID) ORDER BY ID DESC",
-                Cargar, BaseDA.P("@DespachoID", DespachoID));
+                L => new ProcesoDespacho { ID = (int)BaseDA.Entero(L["ID"]), Terminal = (int)BaseDA.Entero(L["Terminal"]) }, BaseDA.P("@DespachoID", DespachoID));
         }
 
         /// <summary>Fecha del último evento de los procesos del despacho; null si no hay.</summary>
@@ -48,8 +42,7 @@ namespace Privenex.AutomatizadorMaria.Datos.DA
         /// <summary>Último proceso del despacho; null si no tiene.</summary>
         public static ProcesoDespacho SeleccionarUltimo(int DespachoID)
         {
-            return BaseDA.Seleccionar("SELECT * FROM ProcesoDespacho WHERE AutomatizadorMaria_DDTID = @ID ORDER BY ID DESC LIMIT 1",
-                ProcesoDespachoDA.Cargar, BaseDA.P("@ID", DespachoID)).FirstOrDefault();
+            return ProcesoDespachoDA.Seleccionar(DespachoID).FirstOrDefault();
         }
     }
 
