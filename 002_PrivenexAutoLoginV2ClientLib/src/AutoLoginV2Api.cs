@@ -106,7 +106,9 @@ namespace Privenex.AutoLoginV2.ClientLib {
             if (Stream != null) {
                 using (var sr = new StreamReader(Stream)) {
                     ExceptionBodyText = sr.ReadToEnd();
-                    this.ParsedResponse = JsonConvert.DeserializeObject<ApiResponseWrapper<T>>(ExceptionBodyText);
+                    // Un cuerpo que no es JSON (una página de error) queda solo en ExceptionBodyText.
+                    try { this.ParsedResponse = JsonConvert.DeserializeObject<ApiResponseWrapper<T>>(ExceptionBodyText); }
+                    catch (JsonException) { }
                 }
             }
         }

@@ -92,26 +92,35 @@ namespace Privenex.AutomatizadorMaria.Logica
                         // ArchivoID stays 0.
                         if (resultadoInsert != 0)
                         {
-                            string RutaArchivos = ConfiguracionUtils.ObtenerValor("RutaArchivos", null, true);
-                            string Test = ConfigurationManager.AppSettings["Test"];
-                            // When the configured folder is not reachable locally, the drive
-                            // prefix is rewritten to an administrative share chosen by the Test
-                            // setting. A missing Test setting throws here after the record is
-                            // already inserted.
-                            if (!Directory.Exists(RutaArchivos))
+                            try
                             {
-                                if (Test.Trim() == "1")
+                                string RutaArchivos = ConfiguracionUtils.ObtenerValor("RutaArchivos", null, true);
+                                string Test = ConfigurationManager.AppSettings["Test"];
+                                // When the configured folder is not reachable locally, the drive
+                                // prefix is rewritten to an administrative share chosen by the Test
+                                // setting. A missing Test setting throws here, after the insert.
+                                if (!Directory.Exists(RutaArchivos))
                                 {
-                                    RutaArchivos = RutaArchivos.Replace("C:\\", @"\\192.168.2.91\c$\");
+                                    if (Test.Trim() == "1")
+                                    {
+                                        RutaArchivos = RutaArchivos.Replace("C:\\", @"\\192.168.2.91\c$\");
+                                    }
+                                    else
+                                    {
+                                        RutaArchivos = RutaArchivos.Replace("C:\\", @"\\192.168.2.87\c$\");
+                                    }
                                 }
-                                else
-                                {
-                                    RutaArchivos = RutaArchivos.Replace("C:\\", @"\\192.168.2.87\c$\");
-                                }
+                                // The file is named by the inserted record id, for example 1234.txt;
+                                // the configured path has to end with a separator.
+                                File.WriteAllBytes(RutaArchivos + resultadoInsert.ToString() + ".txt", ArchivoBytes);
                             }
-                            // The file is named by the inserted record id, for example 1234.txt;
-                            // the configured path has to end with a separator.
-                            File.WriteAllBytes(RutaArchivos + resultadoInsert.ToString() + ".txt", ArchivoBytes);
+                            catch (Exception)
+                            {
+                                // Without its copy on disk the record is of no use: it is deleted
+                                // and the failure is reported as error code 5.
+                                ArchivoDespachoDA.Eliminar(resultadoInsert);
+                                throw;
+                            }
                         }
 
                         RetVal.ArchivoID = resultadoInsert;

@@ -362,9 +362,9 @@ namespace Privenex.AutomatizadorMaria.Logica
                             int Posicion = int.Parse(ErrorSplit.First());
                             if (int.Parse(Item.NART) == Posicion)
                             {
-                                // Every occurrence of the prefix text is removed from the entry.
+                                // The prefix text is removed from the start of the entry.
                                 // For example, "3-Falta peso" is stored as "-Falta peso".
-                                Item.Errores.Add(Error.Replace(ErrorSplit.First(), ""));
+                                Item.Errores.Add(Error.Substring(ErrorSplit.First().Length));
                             }
                         }
                         catch (Exception) { }

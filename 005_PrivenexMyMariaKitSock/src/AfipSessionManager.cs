@@ -52,7 +52,11 @@ namespace Privenex.MyMaria.KitSock
             AfipSessionInfo getSessionInfoRes = getSessionInfo(cuitLogin);
             if(getSessionInfoRes.statusCode != 200){
 
-               afipSessionManagerLogin(cuitDespa, clave);
+               respuesta1 = afipSessionManagerLogin(cuitLogin, clave);
+               if (respuesta1 == null || respuesta1.statusCode != 200)
+               {
+                   return new RespuestaKitSock(false, respuesta1?.responseObject?.message);
+               }
             }
             else{
                 if (getSessionInfoRes.responseObject == null)
@@ -65,6 +69,7 @@ namespace Privenex.MyMaria.KitSock
                             if (respuesta1.responseObject == null)
                             {
                                 Console.WriteLine("Error");
+                                return new RespuestaKitSock(false, "Error no controlados, el objeto responseObject null. ");
                             }
                             if (respuesta1.responseObject.code == 250)
                             {
@@ -76,11 +81,15 @@ namespace Privenex.MyMaria.KitSock
                                 Console.WriteLine("Error");
                                 return new RespuestaKitSock(false, respuesta1.responseObject.message);
                             }
+                            else
+                            {
+                                Console.WriteLine("Error");
+                                return new RespuestaKitSock(false, respuesta1.responseObject.message);
+                            }
                         }
                         else
                         {
-                            Console.WriteLine("Error");
-                            return new RespuestaKitSock(false, respuesta1.responseObject.message);
+                            return new RespuestaKitSock(true, respuesta1.responseObject?.message);
                         }
                     }
 
@@ -120,6 +129,7 @@ namespace Privenex.MyMaria.KitSock
             }
             catch (WebException  wex)
             {
+                if (wex.Response == null) throw;
                 using (var reader = new StreamReader(wex.Response.GetResponseStream()))
                 {
                     var responseText = reader.ReadToEnd();
@@ -164,6 +174,7 @@ namespace Privenex.MyMaria.KitSock
             }
             catch (WebException wex)
             {
+                if (wex.Response == null) throw;
                 using (var reader = new StreamReader(wex.Response.GetResponseStream()))
                 {
                     var responseText = reader.ReadToEnd();
@@ -205,6 +216,7 @@ namespace Privenex.MyMaria.KitSock
             }
             catch (WebException wex)
             {
+                if (wex.Response == null) throw;
                 using (var reader = new StreamReader(wex.Response.GetResponseStream()))
                 {
                     var responseText = reader.ReadToEnd();

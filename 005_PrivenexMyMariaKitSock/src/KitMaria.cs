@@ -36,7 +36,7 @@ namespace Privenex.MyMaria.KitSock
                 AfipSessionInfo info = afip.getSessionInfo(cuitLogin);
                 if (info.statusCode != 200)
                 {
-                    afip.afipSessionManagerLogin(cuitDespa, clave);
+                    afip.afipSessionManagerLogin(cuitLogin, clave);
                 }
                 else
                 {
@@ -65,8 +65,7 @@ namespace Privenex.MyMaria.KitSock
                             }
                             else
                             {
-                                System.Console.WriteLine("Error");
-                                return new RespuestaKitSock(false, ssStatus.responseObject.message);
+                                MyLog.getLog("PrivenexMyMariaKitSock").Debug(ssStatus.responseObject?.message + " login existo");
                             }
                         }
                     }
@@ -104,7 +103,7 @@ namespace Privenex.MyMaria.KitSock
             catch (Exception ex)
             {
                 MyLog.getLog("PrivenexMyMariaKitSock").Debug(ex.ToString());
-                return null;
+                return new RespuestaKitSock(false, ex.Message);
             }
             finally
             {
@@ -135,7 +134,7 @@ namespace Privenex.MyMaria.KitSock
                 AfipSessionInfo info = afip.getSessionInfo(cuitLogin);
                 if (info.statusCode != 200)
                 {
-                    afip.afipSessionManagerLogin(cuitDespa, clave);
+                    afip.afipSessionManagerLogin(cuitLogin, clave);
                 }
                 else
                 {
@@ -149,6 +148,7 @@ namespace Privenex.MyMaria.KitSock
                                 if (ssStatus.responseObject == null)
                                 {
                                     System.Console.WriteLine("Error");
+                                    return new RespuestaKitSock(false, "Error no controlados, el objeto responseObject null. ");
                                 }
                                 if (ssStatus.responseObject.code == 250)
                                 {
@@ -206,7 +206,7 @@ namespace Privenex.MyMaria.KitSock
             catch (Exception ex)
             {
                 MyLog.getLog("PrivenexMyMariaKitSock").Debug(ex.ToString());
-                return null;
+                return new RespuestaKitSock(false, ex.Message);
             }
             finally
             {

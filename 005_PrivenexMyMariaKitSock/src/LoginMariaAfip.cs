@@ -56,6 +56,7 @@ namespace Privenex.MyMaria.KitSock
             }
             catch (Exception ex)
             {
+                Privenex.Util.Log.MyLog.getLog("PrivenexMyMariaKitSock").Error("getKitMariaRegistro: " + ex.Message, ex);
                 return null;
             }
             

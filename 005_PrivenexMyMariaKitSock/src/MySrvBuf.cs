@@ -19,6 +19,8 @@ namespace Privenex.MyMaria.KitSock
         {
             if (File.Exists(fullPath))
             {
+                archivo.Clear();
+                contenido.Clear();
                 using (StreamReader sr = new StreamReader(fullPath))
                 {
                     archivo.Add(sr.ReadToEnd());
@@ -54,7 +56,7 @@ namespace Privenex.MyMaria.KitSock
             {
                 string s = contenido[i][j];
                 str.Append(s);
-            } catch (StrBufException)
+            } catch (Exception)
             {
                 throw new StrBufException("No se encuentra el contenido");
             }

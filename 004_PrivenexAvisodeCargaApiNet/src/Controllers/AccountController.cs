@@ -68,7 +68,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
         {
             if (!ModelState.IsValid)
             {
-                return Request.CreateResponse(HttpStatusCode.InternalServerError, ModelState);
+                return Request.CreateResponse(HttpStatusCode.BadRequest, ModelState);
             }
 
             var solicitud = Request;
@@ -127,7 +127,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
         {
             if (!ModelState.IsValid)
             {
-                return Request.CreateResponse(HttpStatusCode.InternalServerError, ModelState);
+                return Request.CreateResponse(HttpStatusCode.BadRequest, ModelState);
             }
 
             var solicitud = Request;

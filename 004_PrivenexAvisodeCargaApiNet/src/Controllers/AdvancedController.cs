@@ -89,6 +89,8 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
             try
             {
                 if (ArchivosID == null || ArchivosID.Count == 0) { throw new ArgumentException("Debe enviarse al menos un ID archivo"); }
+                List<int> ArchivosPropios = ArchivoDespachoDA.Seleccionar(GetUsuarioLogueado().UserId).Select(A => A.ID).ToList();
+                if (ArchivosID.Except(ArchivosPropios).Any()) { return this.Request.CreateResponse(HttpStatusCode.Forbidden, "Su usuario no tiene permisos sobre estos archivos."); }
 
                 foreach (int ArchivoID in ArchivosID)
                 {
@@ -200,6 +202,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
                 AutomatizadorMaria_DDT dto = DespachoDA.Seleccionar(DespachoID: DespachoID, NoSetCamposExtendidos: true).FirstOrDefault();
                 if (dto != null)
                 {
+                    if (!EsDeSusDespachantes(GetUsuarioLogueado(), dto.CDDTAGR)) { return SinPermiso(); }
                     dto.EstadoValidacionID = (int)EstadoValidacion.ValidacionCancelada;
                     DespachoDA.Modificar(dto);
                 }
@@ -220,6 +223,8 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
         {
             try
             {
+                AutomatizadorMaria_DDT dto = DespachoDA.Seleccionar(DespachoID: DespachoID, NoSetCamposExtendidos: true).FirstOrDefault();
+                if (dto != null && !EsDeSusDespachantes(GetUsuarioLogueado(), dto.CDDTAGR)) { return SinPermiso(); }
                 DespachoMariaView DespachoView = DespachoLogica.ObtenerDespacho(DespachoID);
                 if (DespachoView == null) { throw new InvalidOperationException(string.Format("No se encontró el despacho ID {0}", DespachoID)); }
                 return this.Request.CreateResponse(HttpStatusCode.OK, DespachoView);
@@ -240,6 +245,8 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
         {
             try
             {
+                AutomatizadorMaria_DDT dto = DespachoDA.Seleccionar(DespachoID: DespachoID, NoSetCamposExtendidos: true).FirstOrDefault();
+                if (dto != null && !EsDeSusDespachantes(GetUsuarioLogueado(), dto.CDDTAGR)) { return SinPermiso(); }
                 DespachoMariaView DespachoView = DespachoLogica.ObtenerDespacho(DespachoID);
                 if (DespachoView == null) { throw new InvalidOperationException(string.Format("No se encontró el despacho ID {0}", DespachoID)); }
                 //Calculo los minutos restantes para responder la pregunta
@@ -353,7 +360,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
             try
             {
                 Privenex.Utilidades.General.Entidades.Login.UtilidadesUsuario User = GetUsuarioLogueado();
-                ConversionLicenciaApi Conversion = ConversionLicenciaDA.Seleccionar(ConversionLicenciaID: ConversionLicenciaID)
+                ConversionLicenciaApi Conversion = ConversionLicenciaDA.Seleccionar(ConversionLicenciaID: ConversionLicenciaID, CuitDespachantes: User.Despachantes.Select(D => D.CUIT).ToList())
                     .Select(x => new ConversionLicenciaApi
                     {
                         AutomatizadorMaria_DDTID = x.AutomatizadorMaria_DDTID,
@@ -388,6 +395,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
             try
             {
                 Privenex.Utilidades.General.Entidades.Login.UtilidadesUsuario User = GetUsuarioLogueado();
+                if (!EsDeSusDespachantes(User, CuitDespachante)) { return SinPermiso(); }
 
                 ConversionLicencia conv = new ConversionLicencia();
                 conv.NroDespacho = NroDespacho;
@@ -453,6 +461,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
                 AutomatizadorMaria_DDT dto = DespachoDA.Seleccionar(DespachoID: DespachoID, NoSetCamposExtendidos: true).FirstOrDefault();
                 if (dto != null)
                 {
+                    if (!EsDeSusDespachantes(GetUsuarioLogueado(), dto.CDDTAGR)) { return SinPermiso(); }
                     dto.EstadoOficializacionID = (int)EstadoOficializacion.OficializacionCancelada;
                     DespachoDA.Modificar(dto);
                 }
@@ -473,9 +482,13 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
         {
             try
             {
+                UtilidadesUsuario User = GetUsuarioLogueado();
+                // Un ID que ya no existe no tiene nada que borrar; los demás deben ser de sus despachantes, o no se borra ninguno.
+                if (DespachosID.Any(ID => DespachoDA.Seleccionar(DespachoID: ID, NoSetCamposExtendidos: true).Any(D => !EsDeSusDespachantes(User, D.CDDTAGR)))) { return SinPermiso(); }
                 foreach (int ID in DespachosID)
                 {
                     AutomatizadorMaria_DDT dto = DespachoDA.Seleccionar(DespachoID: ID, NoSetCamposExtendidos: true).FirstOrDefault();
+                    if (dto == null) { continue; }
 
                     ProcesoDespachoDA.Eliminar(dto.ID);
                     ArchivoDespachoDA.EliminarPorDespacho(dto.ID);
@@ -513,6 +526,17 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
             var context = HttpContext.Current.Items["MS_HttpRequestMessage"] as HttpRequestMessage;
             var tokens = TokenManager.GetTokenAndUser(context);
             return LoginUtils.ObtenerUsuarioLogin(tokens.Item2);
+        }
+
+        /// <summary>Si el CUIT es de uno de los despachantes del usuario.</summary>
+        private static bool EsDeSusDespachantes(UtilidadesUsuario User, string CuitDespachante)
+        {
+            return User.Despachantes.Any(D => D.CUIT.Trim() == (CuitDespachante ?? "").Trim());
+        }
+
+        private HttpResponseMessage SinPermiso()
+        {
+            return this.Request.CreateResponse(HttpStatusCode.Forbidden, "Su usuario no tiene permisos sobre este despachante.");
         }
 
 

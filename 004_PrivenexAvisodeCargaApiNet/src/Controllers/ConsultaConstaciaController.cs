@@ -93,7 +93,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
             if (!ModelState.IsValid)
             {
                 MyLog.getLog().Info(LUtils.CampoMensajeLog(Request, "Parametros no validos o incompletos"));
-                return Request.CreateResponse(HttpStatusCode.InternalServerError, ModelState);
+                return Request.CreateResponse(HttpStatusCode.BadRequest, ModelState);
             }
 
             if (string.IsNullOrEmpty(model.CodigoVerificador) || model.CodigoVerificador != CalcularHash(model.CuitConsulta))
@@ -127,7 +127,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
             string url = "";
             string idpersonaAconsultar = model.idPersona;
             
-            url = "http://padron-interno.example:30080/api/Values?Idpersona=" + idpersonaAconsultar + "&CuitCertificado=20000000001&DatosCompletos=1";
+            url = "http://padron-interno.example:30080/api/Values?Idpersona=" + Uri.EscapeDataString(idpersonaAconsultar ?? "") + "&CuitCertificado=20000000001&DatosCompletos=1";
 
             
             var httpWebRequest = (HttpWebRequest)WebRequest.Create(url);
@@ -212,7 +212,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
             string url = "";
             string idpersonaAconsultar = model.idPersona;
 
-            url = "http://padron-interno.example:30080/api/Values?Idpersona=" + idpersonaAconsultar + "&CuitCertificado=20000000001&DatosCompletos=1";
+            url = "http://padron-interno.example:30080/api/Values?Idpersona=" + Uri.EscapeDataString(idpersonaAconsultar ?? "") + "&CuitCertificado=20000000001&DatosCompletos=1";
 
 
             var httpWebRequest = (HttpWebRequest)WebRequest.Create(url);

@@ -105,8 +105,9 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
 					List<AfipScrapComprobante> resultado = ObtenerTablaAfipScrapComprobante(sqlConnection,CuitConsultado);
 					return resultado;
 				}
-				catch (Exception)
+				catch (Exception ex)
 				{
+					Privenex.Util.Log.MyLog.getLog().Error("ObtenerInformacionSVMC Error: " + ex.Message, ex);
 					return null;
 				}
 			}

@@ -244,6 +244,7 @@ body.AppendLine("</html>");
                             html.AppendLine("<div class=\"resumen\">");
                             html.AppendLine("<h3>" + WebUtility.HtmlEncode(Titulo) + "</h3>");
                             html.AppendLine("<table>");
+                            html.AppendLine("<thead>");
                             html.AppendLine("<tr>");
 
                             foreach (System.Data.DataColumn column in dataTable.Columns)
@@ -277,6 +278,7 @@ body.AppendLine("</html>");
             catch (Exception ex)
             {
                 Console.WriteLine("Error al generar la tabla HTML: " + ex.Message);
+                throw;
             }
 
             return html.ToString();
@@ -295,21 +297,22 @@ body.AppendLine("</html>");
         public class EmailController : System.Web.Http.ApiController
         {
             [System.Web.Http.HttpPostAttribute]
-            private IHttpActionResult EnviarCorreoAvisos([FromBody] CorreoModel correo)
+            [CustomAuthenticationFilter]
+            public IHttpActionResult EnviarCorreoAvisos([FromBody] CorreoModel correo)
             {
                 try
                 {
-                    var smtpClient = new System.Net.Mail.SmtpClient("mail3.empresa-correo.example")
+                    var smtpClient = new System.Net.Mail.SmtpClient(ConfigurationManager.AppSettings["hostSMTP"])
                     {
-                        Port = 587,
+                        Port = Convert.ToInt32(ConfigurationManager.AppSettings["portSMTP"]),
                         UseDefaultCredentials = false,
-                        Credentials = new System.Net.NetworkCredential("avisos@empresa-correo.example", "<smtp-password>"),
+                        Credentials = new System.Net.NetworkCredential(ConfigurationManager.AppSettings["usuarioSMTP"], ConfigurationManager.AppSettings["passwordSMTP"]),
                         EnableSsl = false,
                     };
 
                     var mailMessage = new System.Net.Mail.MailMessage();
 
-                    mailMessage.From = new System.Net.Mail.MailAddress("avisos@empresa-correo.example");
+                    mailMessage.From = new System.Net.Mail.MailAddress(ConfigurationManager.AppSettings["emailFromSMTP"]);
                     mailMessage.To.Add(correo.Destinatario);
                     mailMessage.Subject = correo.Asunto;
                     mailMessage.IsBodyHtml = true;
@@ -337,7 +340,7 @@ body.AppendLine("</html>");
 
                     mailMessage.Body = body2;
 
-                    smtpClient.Send(mailMessage);
+                    using (smtpClient) using (mailMessage) smtpClient.Send(mailMessage);
 
                     return Ok("Correo enviado con éxito");
                 }
@@ -404,7 +407,7 @@ body.AppendLine("</html>");
                     MyLog.getLog().Info("Email de Notificacion SCM : " + DireccionEmailDestinatario + " NumeroDeposito:" + NumeroDeposito + "/" + body2 + "");
                     mailMessage.Body = body2;
 
-                    smtpClient.Send(mailMessage);
+                    using (smtpClient) using (mailMessage) smtpClient.Send(mailMessage);
                     MyLog.getLog().Info("Envio OK: " + DireccionEmailDestinatario + " NumeroDeposito:" + NumeroDeposito + "");
                     return 1;
                    
@@ -475,7 +478,7 @@ body.AppendLine("</html>");
                     MyLog.getLog().Info("Email de Notificacion: " + DireccionEmailDestinatario + " Manifiesto:" + Manifiesto + "/"+body2+ "");
                     mailMessage.Body = body2;
 
-                    smtpClient.Send(mailMessage);
+                    using (smtpClient) using (mailMessage) smtpClient.Send(mailMessage);
                     MyLog.getLog().Info("Envio OK: " + DireccionEmailDestinatario + " Manifiesto:" + Manifiesto + "");
                     return 1;
                 }

@@ -212,11 +212,12 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
 
 
     [HttpPost()]
+    [CustomAuthenticationFilter()]
     public HttpResponseMessage ProcesarAvisosAVencer([FromBody()]ParamConsultaDespachoOficializado model)
     {
       KitMaria k = new KitMaria();
 
-      if ((model.despacho != "Todos"))
+      if (model == null || (model.despacho != "Todos"))
       {
         MyLog.getLog().Info(LUtils.CampoMensajeLog(Request, "Parametros no validos o incompletos"));
         return Request.CreateResponse(HttpStatusCode.BadRequest, ModelState);
@@ -227,7 +228,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
       if (esVersion12 == false)
       {
         MyLog.getLog().Error(LUtils.CampoMensajeLog(Request, "Acceso a Base de Datos Incorrecto"));
-        return Request.CreateResponse("Acceso a Base de Datos Incorrecto o no Accesible");
+        return Request.CreateResponse(HttpStatusCode.InternalServerError, "Acceso a Base de Datos Incorrecto o no Accesible");
       }
 
       List<AvisodeCargaPendiente> lstAvisosProximosAVencer = AvisoDeCargaDA.ObtenerAvisosProximosAVencer();
@@ -486,11 +487,12 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
     /// </summary>
     [ResponseType(typeof(RespuestaConsultaManifiestos))]
     [HttpPost()]
+    [CustomAuthenticationFilter()]
     public HttpResponseMessage ProcesarNotificacionesCierreIngresoDeposito([FromBody()]ParamConsultaDespachoOficializado model)
     {
       KitMaria k = new KitMaria();
 
-      if ((model.despacho != "Todos"))
+      if (model == null || (model.despacho != "Todos"))
       {
         MyLog.getLog().Info(LUtils.CampoMensajeLog(Request, "Parametros no validos o incompletos"));
         return Request.CreateResponse(HttpStatusCode.BadRequest, ModelState);
@@ -501,7 +503,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
       if (esVersion12 == false)
       {
         MyLog.getLog().Error(LUtils.CampoMensajeLog(Request, "Acceso a Base de Datos Incorrecto"));
-        return Request.CreateResponse("Acceso a Base de Datos Incorrecto o no Accesible");
+        return Request.CreateResponse(HttpStatusCode.InternalServerError, "Acceso a Base de Datos Incorrecto o no Accesible");
       }
 
       List<NotificacionesCierreIngresoDepositoPendiente> lstNotificacionesCID = ConsultaManifiestoDA.ObtenerNotificacionesCierreIngresoDepositoPendientes();
@@ -650,7 +652,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
       bool esVersion12 = AvisoDeCargaDA.ObtenerVersion();
       if (esVersion12 == false)
       {
-        return Request.CreateResponse("Acceso a Base de Datos Incorrecto o no Accesible");
+        return Request.CreateResponse(HttpStatusCode.InternalServerError, "Acceso a Base de Datos Incorrecto o no Accesible");
 
       }
 
@@ -951,7 +953,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
       }
       catch (Exception ex)
       {
-        Console.WriteLine(ex.Message);
+        MyLog.getLog().Error(LUtils.CampoMensajeLog(Request, "getSubCuentasMaria Error: " + ex.Message), ex);
       }
       
 
@@ -977,7 +979,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
       if (!ModelState.IsValid)
       {
         MyLog.getLog().Info(LUtils.CampoMensajeLog(Request, "Parametros no validos o incompletos"));
-        return Request.CreateResponse(HttpStatusCode.InternalServerError, ModelState);
+        return Request.CreateResponse(HttpStatusCode.BadRequest, ModelState);
        
       }
       KitMaria k_ = new KitMaria();
@@ -1020,6 +1022,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
     }
     [ResponseType(typeof(List<AvisodeCargaHistorico>))]
     [HttpGet()]
+    [CustomAuthenticationFilter()]
     public HttpResponseMessage getUltimosAvisosRealizados([FromUri] string clave)
     {
       if (String.IsNullOrEmpty(clave) || clave != ObtenerClaveDia())
@@ -1093,7 +1096,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
       if (!ModelState.IsValid)
       {
         MyLog.getLog().Info(LUtils.CampoMensajeLog(Request, "Parametros no validos o incompletos"));
-        return Request.CreateResponse(HttpStatusCode.InternalServerError, ModelState);
+        return Request.CreateResponse(HttpStatusCode.BadRequest, ModelState);
         
 
       }

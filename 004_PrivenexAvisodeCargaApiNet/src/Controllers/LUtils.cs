@@ -6,7 +6,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
     {
         /// <summary>
         /// "endpoint - [usuario] - detalle", con el usuario del encabezado "Authorization: Bearer
-        /// token:usuario"; las tareas programadas llegan sin ese encabezado y se registran con "-".
+        /// token:usuario"; un pedido sin ese encabezado se registra con "-".
         /// </summary>
         public static string CampoMensajeLog(HttpRequestMessage rs, string Detalle)
         {

@@ -17,7 +17,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
     {
         [CustomAuthenticationFilter]
         [HttpPost]
-        private HttpResponseMessage GetLogName()
+        public HttpResponseMessage GetLogName()
         {
             string logFilename = GetLogFilename();
 

@@ -111,6 +111,11 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
                 return Request.CreateResponse(HttpStatusCode.BadRequest, ModelState);
             };
 
+            if (string.IsNullOrEmpty(model.Id) || model.Id != ObtenerNroClientePrivenex(Request))
+            {
+                return Request.CreateResponse(HttpStatusCode.Forbidden, "El Id no es el del cliente del token");
+            }
+
             AfipSessionApi CliSessionApi = new AfipSessionApi();
             AfipSessionApiResponse<IEnumerable<AfipSessionUnitClient>> sesiones = CliSessionApi.ListSessions(model.Id);
             return Request.CreateResponse(sesiones);
@@ -135,6 +140,11 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
                 Log.MyLog.getLog().Info($"{ CampoMensajeLog(Request, $"Parametros no validos o incompletos")}");
                 return Request.CreateResponse(HttpStatusCode.BadRequest, ModelState);
             };
+
+            if (string.IsNullOrEmpty(model.Id) || model.Id != ObtenerNroClientePrivenex(Request))
+            {
+                return Request.CreateResponse(HttpStatusCode.Forbidden, "El Id no es el del cliente del token");
+            }
 
             AfipSessionApi CliSessionApi = new AfipSessionApi();
             AfipSessionApiResponse<string> sesiones = CliSessionApi.RemoveSessionById(model.Id);

@@ -14,10 +14,11 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
 {
     public class SubcuentaSIMController : ApiController
     {
+        [CustomAuthenticationFilter]
         [System.Web.Http.HttpPost]
         public HttpResponseMessage ProcesarDatosConsultaDepositosSCM(ParamConsultaDespachoOficializado model)
         {
-            if (model.despacho != "Todos")
+            if (model == null || model.despacho != "Todos")
             {
                 MyLog.getLog().Info(LUtils.CampoMensajeLog(this.Request, "Parametros no validos o incompletos"));
                 return Request.CreateResponse(HttpStatusCode.BadRequest, ModelState);
@@ -29,7 +30,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
             if (status == false)
             {
                 MyLog.getLog().Error(LUtils.CampoMensajeLog(this.Request, "Acceso a Base de Datos Incorrecto"));
-                return Request.CreateResponse<String>("Acceso a Base de Datos Incorrecto o no Accesible");
+                return Request.CreateResponse<String>(HttpStatusCode.InternalServerError, "Acceso a Base de Datos Incorrecto o no Accesible");
             }
 
             var items = AvisoDeCargaDA.ObtenerDatosConsultaDepositosSCM();
@@ -71,7 +72,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
                 }
                 catch (Exception ex)
                 {
-                    Console.WriteLine(ex.Message);
+                    MyLog.getLog().Error(LUtils.CampoMensajeLog(this.Request, "Consulta Sub Cuenta de CuitDespachante:" + item.CuitDespachante + " Error: " + ex.Message), ex);
                     continue;
                 }
 
@@ -140,7 +141,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
             }
             catch (Exception ex)
             {
-                Console.WriteLine(ex.Message);
+                MyLog.getLog().Error(LUtils.CampoMensajeLog(this.Request, "getSubCuentasMaria Error: " + ex.Message), ex);
             }
 
             if (!rsp.Exito)

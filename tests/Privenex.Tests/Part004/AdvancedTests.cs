@@ -69,9 +69,16 @@ namespace Privenex.Tests.Part004
                 Assert.Equal(0, (int)Resultado[1]["ArchivoID"]);
                 Assert.Equal(UserId + "|REF-004|IC04|073|" + Dos, Escalar("SELECT CONCAT_WS('|', UserId, IEXT, Subregimen, Aduana, CuitDespachante) FROM ArchivoDespacho WHERE ID = @p0", ID));
                 Assert.Equal(Encoding.UTF8.GetBytes(Texto), File.ReadAllBytes(RutaArchivos + ID + ".txt"));
+
+                // Sin poder escribir la copia en la carpeta, el archivo no queda registrado y el error es el 5.
+                System.Diagnostics.Process.Start("chmod", "555 " + RutaArchivos).WaitForExit();
+                var SinCopia = Ok(Enviar(HttpMethod.Post, "SubirArchivos", new MultipartFormDataContent { { new ByteArrayContent(Encoding.UTF8.GetBytes(Texto.Replace("REF-004", "REF-004-SIN-COPIA"))), "a", "bueno.txt" } }));
+                Assert.Equal("0|5", SinCopia[0]["ArchivoID"] + "|" + SinCopia[0]["Errores"][0]["Codigo"]);
+                Assert.Equal(0L, Escalar("SELECT COUNT(*) FROM ArchivoDespacho WHERE IEXT = 'REF-004-SIN-COPIA'"));
             }
             finally
             {
+                System.Diagnostics.Process.Start("chmod", "755 " + RutaArchivos).WaitForExit();
                 Escalar("DELETE FROM ArchivoDespacho WHERE ID = @p0", ID);
                 File.Delete(RutaArchivos + ID + ".txt");
             }
@@ -95,12 +102,15 @@ namespace Privenex.Tests.Part004
         public void EliminarArchivos_BorraArchivoProcesosYCopia_ConEventoCancelarSoloParaLosProcesosActivos()
         {
             int Archivo = Insertar("ArchivoDespacho", new { Nombre = "x.txt", UserId, FechaCreado = DateTime.Now });
+            int DeOtro = Fila("ArchivoDespacho", new { Nombre = "y.txt", UserId = "u-0002", FechaCreado = DateTime.Now });
             File.WriteAllText(RutaArchivos + Archivo + ".txt", "IEXT=X");
             long UltimoEvento = Convert.ToInt64(Escalar("SELECT IFNULL(MAX(ID), 0) FROM Events"));
             int[] Procesos = new[] { 2, 1, 3 }.Select((Estado, i) => Insertar("ProcesoArchivoDespacho",
                 new { ArchivoDespachoID = Archivo, Terminal = 7 + i, EstadoProcesoArchivoDespachoID = Estado })).ToArray();
             try
             {
+                Assert.Equal(HttpStatusCode.Forbidden, Api.Post("api/Advanced/EliminarArchivos", new[] { Archivo, DeOtro }).StatusCode);
+                Assert.Equal(2L, Escalar("SELECT COUNT(*) FROM ArchivoDespacho WHERE ID IN (@p0, @p1)", Archivo, DeOtro));
                 Assert.Equal("Archivos eliminados correctamente.", (string)Ok(Api.Post("api/Advanced/EliminarArchivos", new[] { Archivo })));
 
                 // Eventos nuevos de esos procesos (Events.ProcesoID también nombra procesos de despacho, con otros IDs).
@@ -150,6 +160,11 @@ namespace Privenex.Tests.Part004
             Assert.Equal("VentanaMaria_Manifiesto_Bultos", Escalar("SELECT Tipo FROM VentanaMaria WHERE ID = @p0 AND AutomatizadorMaria_DDTID = @p1", (int)Detalle["VentanaMaria"]["VentanaMariaID"], ID));
             Assert.True(Convert.ToBoolean(Escalar("SELECT Servido FROM Events WHERE ID = @p0", Evento)));
             Assert.Equal(JTokenType.Null, Get("ObtenerDespachoDetalle?DespachoID=" + Respondido)["VentanaMaria"].Type);
+            int DeOtro = Despacho(new { CDDTAGR = Ajeno, EstadoValidacionID = 4 });
+            this.Evento(DeOtro, Terminal, EstaInstalacion, Mensaje, DateTime.Now);
+            foreach (string Accion in new[] { "ObtenerDespachoDetalle", "ObtenerEstadoValidacion" })
+                Assert.Equal(HttpStatusCode.Forbidden, Enviar(HttpMethod.Get, Accion + "?DespachoID=" + DeOtro).StatusCode);
+            Assert.Equal(0L, Escalar("SELECT COUNT(*) FROM VentanaMaria WHERE AutomatizadorMaria_DDTID = @p0", DeOtro));
         }
 
         [Fact]
@@ -188,6 +203,10 @@ namespace Privenex.Tests.Part004
             Assert.Equal("6|-|R|x|" + Perfil + "|1", Escalar(Consulta, ID));
             Assert.Equal("Oficialización cancelada", (string)Ok(Api.Post("api/Advanced/CancelarOficializar?DespachoID=" + ID)));
             Assert.Equal("6|7|R|x|" + Perfil + "|1", Escalar(Consulta, ID));
+            int DeOtro = Despacho(new { CDDTAGR = Ajeno, IEXT = "R", EstadoValidacionID = 2, ErrorValidacion = "x", PerfilVentanasMariaID = Perfil, DatosValidos = true });
+            foreach (string Accion in new[] { "CancelarValidar", "CancelarOficializar" })
+                Assert.Equal(HttpStatusCode.Forbidden, Api.Post("api/Advanced/" + Accion + "?DespachoID=" + DeOtro).StatusCode);
+            Assert.Equal("2|-|R|x|" + Perfil + "|1", Escalar(Consulta, DeOtro));
         }
 
         [Fact]
@@ -195,7 +214,7 @@ namespace Privenex.Tests.Part004
         {
             string[] Tablas = "ART CPL SRG DVD IEXTS CCM BUL TRC SBT LQA LPP LIT IMP DIB DHA DCN CIB TPR".Split(' ').Select(T => "AutomatizadorMaria_" + T)
                 .Concat(new[] { "Despacho_Documentos" }).ToArray();
-            int ID = Despacho(new { CDDTAGR = Uno }), Otro = Despacho(new { CDDTAGR = Uno });
+            int ID = Despacho(new { CDDTAGR = Uno }), Otro = Despacho(new { CDDTAGR = Uno }), DeOtro = Despacho(new { CDDTAGR = Ajeno });
             foreach (string Tabla in Tablas)
                 Escalar("INSERT INTO " + Tabla + " (AutomatizadorMaria_DDTID) VALUES (@p0)", ID);
             Insertar("AutomatizadorMaria_ART", new { AutomatizadorMaria_DDTID = Otro });
@@ -205,7 +224,10 @@ namespace Privenex.Tests.Part004
             int Archivo = Insertar("ArchivoDespacho", new { Nombre = "d.txt", FechaCreado = DateTime.Now, AutomatizadorMaria_DDTID = ID });
             Insertar("ProcesoArchivoDespacho", new { ArchivoDespachoID = Archivo, Terminal, EstadoProcesoArchivoDespachoID = 3 });
 
-            Assert.Equal("Despacho eliminado correctamente.", (string)Ok(Api.Post("api/Advanced/EliminarDespachos", new[] { ID })));
+            Assert.Equal(HttpStatusCode.Forbidden, Api.Post("api/Advanced/EliminarDespachos", new[] { ID, DeOtro }).StatusCode);
+            Assert.Equal(2L, Escalar("SELECT COUNT(*) FROM AutomatizadorMaria_DDT WHERE ID IN (@p0, @p1)", ID, DeOtro));
+            // Un ID que ya no existe se saltea y no corta el borrado de los demás.
+            Assert.Equal("Despacho eliminado correctamente.", (string)Ok(Api.Post("api/Advanced/EliminarDespachos", new[] { DeOtro + 1000000, ID })));
 
             Assert.Equal(new string[0], Tablas.Concat(new[] { "HistorialAcciones", "VentanaMaria", "ProcesoDespacho", "ArchivoDespacho" })
                 .Where(T => Convert.ToInt32(Escalar("SELECT COUNT(*) FROM " + T + " WHERE AutomatizadorMaria_DDTID = @p0", ID)) > 0));
@@ -240,7 +262,7 @@ namespace Privenex.Tests.Part004
         public void ConversionesLicencia_PedirLaListaLaDeSusDespachantesYLeerUna()
         {
             string Nro = "26073IC04" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            Fila("ConversionLicencia", new { CuitDespachante = Ajeno, NroDespacho = Nro, EstadoConversionLicenciaID = 1, FechaCreado = DateTime.Now });
+            int DeOtro = Fila("ConversionLicencia", new { CuitDespachante = Ajeno, NroDespacho = Nro, EstadoConversionLicenciaID = 1, FechaCreado = DateTime.Now });
             var Pedida = Ok(Api.Post("api/Advanced/ConvertirLicenciaGeneral?NroDespacho=" + Nro + "&Destinacion=IC04&CuitDespachante=" + Uno));
             int ID = (int)Pedida["ID"];
             try
@@ -251,6 +273,8 @@ namespace Privenex.Tests.Part004
                 Assert.Equal(new[] { Esperado + "|Conversión pendiente" }, Get("ObtenerConversionesLicencia").Where(C => (string)C["NroDespacho"] == Nro)
                     .Select(C => Campos(C, Columnas) + "|" + C["EstadoConversionLicencia"]));
                 Assert.Equal(Esperado, Campos(Get("ObtenerConversionLicencia?ConversionLicenciaID=" + ID), Columnas));
+                Assert.Equal(JTokenType.Null, Get("ObtenerConversionLicencia?ConversionLicenciaID=" + DeOtro).Type);
+                Assert.Equal(HttpStatusCode.Forbidden, Api.Post("api/Advanced/ConvertirLicenciaGeneral?NroDespacho=" + Nro + "&Destinacion=IC04&CuitDespachante=" + Ajeno).StatusCode);
             }
             finally
             {

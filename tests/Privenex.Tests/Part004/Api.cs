@@ -40,6 +40,14 @@ namespace Privenex.Tests.Part004
             return Post(ruta, cuerpo, "Bearer " + AccessToken + ":" + Usuario);
         }
 
+        /// <summary>GET with the access token.</summary>
+        public HttpResponseMessage Get(string ruta)
+        {
+            var pedido = new HttpRequestMessage(HttpMethod.Get, Url + ruta);
+            pedido.Headers.TryAddWithoutValidation("Authorization", "Bearer " + AccessToken + ":" + Usuario);
+            return Http.SendAsync(pedido).Result;
+        }
+
         /// <summary>POST that must answer 200; returns the JSON body.</summary>
         public JToken PostOk(string ruta, object cuerpo = null)
         {

@@ -127,11 +127,12 @@ namespace Privenex.Tests.Part004
             {
                 int vigente = fila("20000000001", Sim, "CABA"), cancelado = fila("20333333334", Canc, "CABA");
                 fila("20000000001", Ec, null);
-                Assert.Equal("Todo OK", (string)JToken.Parse(Registro004.Texto(Api.Post("api/KitMaria/ProcesarAvisosAVencer", new { despacho = "Todos" }, null))));
+                Assert.Equal(HttpStatusCode.Unauthorized, Api.Post("api/KitMaria/ProcesarAvisosAVencer", new { despacho = "Todos" }, null).StatusCode);
+                Assert.Equal("Todo OK", (string)api.PostOk("api/KitMaria/ProcesarAvisosAVencer", new { despacho = "Todos" }));
                 Assert.Equal(1L, Convert.ToInt64(Db.Escalar("SELECT COUNT(*) FROM AvisosdeCarga WHERE Observacion = @p0 AND Despacho = @p1 AND Generadorid > @p2 AND CodigoRta LIKE '__777AVC%' AND TIMESTAMP(FechaAviso, HoraAviso) > NOW() + INTERVAL 2 HOUR", m, Sim, vigente)));
                 Assert.NotEqual(DBNull.Value, Db.Escalar("SELECT FechaConsultaCancelacion FROM AvisosdeCarga WHERE Generadorid = @p0", cancelado));
                 Assert.Equal("Automatico|Localidad - Debe ingresar un valor.", Db.Escalar("SELECT CONCAT(Origen, '|', MotivoRechazoAviso) FROM AvisosdeCargaNoExitosos WHERE Observacion = @p0 AND Despacho = @p1", m, Ec));
-                Assert.Equal(HttpStatusCode.BadRequest, Api.Post("api/KitMaria/ProcesarAvisosAVencer", new { despacho = Sim }, null).StatusCode);
+                Assert.Equal(HttpStatusCode.BadRequest, api.Post("api/KitMaria/ProcesarAvisosAVencer", new { despacho = Sim }).StatusCode);
             }
             finally { Db.Escalar("DELETE FROM AvisosdeCarga WHERE Observacion = @p0; DELETE FROM AvisosdeCargaNoExitosos WHERE Observacion = @p0", m); }
         }
@@ -177,13 +178,14 @@ namespace Privenex.Tests.Part004
             {
                 int cerrado = fila("22001MANI000321A"), abierto = fila("22001MANI000322B");
                 long desde = Registro004.Largo("smtp.log");
-                Assert.Equal(HttpStatusCode.OK, Api.Post("api/KitMaria/ProcesarNotificacionesCierreIngresoDeposito", new { despacho = "Todos" }, null).StatusCode);
+                Assert.Equal(HttpStatusCode.Unauthorized, Api.Post("api/KitMaria/ProcesarNotificacionesCierreIngresoDeposito", new { despacho = "Todos" }, null).StatusCode);
+                Assert.Equal(HttpStatusCode.OK, api.Post("api/KitMaria/ProcesarNotificacionesCierreIngresoDeposito", new { despacho = "Todos" }).StatusCode);
                 Assert.NotEqual(DBNull.Value, Db.Escalar("SELECT FechaCierreIngresoDeposito FROM NotificacionCierreIngresoDeposito WHERE Generadorid = @p0", cerrado));
                 Assert.Equal(DBNull.Value, Db.Escalar("SELECT FechaCierreIngresoDeposito FROM NotificacionCierreIngresoDeposito WHERE Generadorid = @p0", abierto));
                 string smtp = Registro004.Desde("smtp.log", desde);
                 Assert.Contains("To: 22001MANI000321A." + m + "@despachos.example'\nb'Subject: Notificacion de Documentos de Transporte (Manifiesto: 22001MANI000321A)", smtp);
                 Assert.DoesNotContain("22001MANI000322B." + m, smtp);
-                Assert.Equal(HttpStatusCode.BadRequest, Api.Post("api/KitMaria/ProcesarNotificacionesCierreIngresoDeposito", new { despacho = "x" }, null).StatusCode);
+                Assert.Equal(HttpStatusCode.BadRequest, api.Post("api/KitMaria/ProcesarNotificacionesCierreIngresoDeposito", new { despacho = "x" }).StatusCode);
             }
             finally { Db.Escalar("DELETE FROM NotificacionCierreIngresoDeposito WHERE email LIKE CONCAT('%', @p0, '%')", m); }
         }
@@ -224,11 +226,13 @@ namespace Privenex.Tests.Part004
             Db.Insertar("AvisosdeCarga", new { Creadoel = DateTime.Now, CuitDespachante = "20000000001", Despacho = "22777TEST000009Z", FechaAviso = DateTime.Today.AddDays(3), HoraAviso = "11:15", Calle = "<b>Roca</b>", Observacion = m, Estado = "Envio ok", CodigoRta = "AVC" + m });
             try
             {
-                var r = new System.Net.Http.HttpClient().GetAsync(Api.Url + "api/KitMaria/getUltimosAvisosRealizados?clave=" + DateTime.Today.DayOfWeek.ToString().Substring(0, 2)).Result;
+                string ruta = "api/KitMaria/getUltimosAvisosRealizados?clave=" + DateTime.Today.DayOfWeek.ToString().Substring(0, 2);
+                Assert.Equal(HttpStatusCode.Unauthorized, new System.Net.Http.HttpClient().GetAsync(Api.Url + ruta).Result.StatusCode);
+                var r = api.Get(ruta);
                 Assert.Equal("text/html", r.Content.Headers.ContentType.MediaType);
                 Assert.Contains("<td>22777TEST000009Z</td>", Registro004.Texto(r));
                 Assert.Contains("<td>&lt;b&gt;Roca&lt;/b&gt;</td><td></td><td></td><td>" + m + "</td><td></td><td>AVC" + m + "</td><td>Envio ok</td>", Registro004.Texto(r));
-                Assert.Equal(HttpStatusCode.BadRequest, new System.Net.Http.HttpClient().GetAsync(Api.Url + "api/KitMaria/getUltimosAvisosRealizados?clave=Xx").Result.StatusCode);
+                Assert.Equal(HttpStatusCode.BadRequest, api.Get("api/KitMaria/getUltimosAvisosRealizados?clave=Xx").StatusCode);
             }
             finally { Db.Escalar("DELETE FROM AvisosdeCarga WHERE Observacion = @p0", m); }
         }

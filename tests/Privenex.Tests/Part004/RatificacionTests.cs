@@ -49,6 +49,7 @@ namespace Privenex.Tests.Part004
                 Assert.Contains(Maria, Lista.Select(S => (string)S["Cuit"]));
                 Assert.All(Lista, S => Assert.Equal("1002", (string)S["Id"]));
             }
+            Assert.Equal(HttpStatusCode.Forbidden, A.Post("api/Ratificacion/ListSessions", new { Id = "1001" }).StatusCode);
             Assert.Contains(Maria, Gestor(A, "ListSessions_NoParam", null).Select(S => (string)S["Cuit"]));
             Assert.Equal(401, (int)A.PostOk("api/Ratificacion/Login", new { Cuit = Maria, Password = "mala" })["ParsedResponse"]["StatusCode"]);
 
@@ -63,6 +64,7 @@ namespace Privenex.Tests.Part004
         {
             var A = new Api("operador", "Clave456");
             Gestor(A, "Login", new { Cuit = Maria, Password = "Maria2024" });
+            Assert.Equal(HttpStatusCode.Forbidden, new Api().Post("api/Ratificacion/RemoveSessionById", new { Id = "1002" }).StatusCode);
             Assert.Contains(Maria, (string)Gestor(A, "RemoveSessionById", new { Id = "1002" }));
             Gestor(A, "GetSessionInfo", new { Cuit = Maria }, 404);
 

@@ -33,7 +33,8 @@ namespace Privenex.Tests.Part004
             try
             {
                 long desde = Registro004.Largo("smtp.log");
-                Func<HttpStatusCode> correr = () => Api.Post("api/SubcuentaSIM/ProcesarDatosConsultaDepositosSCM", new { despacho = "Todos" }, null).StatusCode;
+                Assert.Equal(HttpStatusCode.Unauthorized, Api.Post("api/SubcuentaSIM/ProcesarDatosConsultaDepositosSCM", new { despacho = "Todos" }, null).StatusCode);
+                Func<HttpStatusCode> correr = () => api.Post("api/SubcuentaSIM/ProcesarDatosConsultaDepositosSCM", new { despacho = "Todos" }).StatusCode;
                 Assert.Equal(HttpStatusCode.OK, correr());
                 Assert.Equal("0000123456|VEP|250000.00|1,0000123457|TRF|80000.00|1", Db.Escalar("SELECT GROUP_CONCAT(NumeroDeposito, '|', MedioDepositado, '|', Importe, '|', FechaEnvioNotificacion IS NOT NULL ORDER BY NumeroDeposito) FROM Depositos_SubCuenta WHERE " + Clave));
                 Assert.NotEqual(DBNull.Value, Db.Escalar("SELECT FechaUltimaConsulta FROM DatosConsultaDepositosSCM WHERE Generadorid = @p0", id));
@@ -44,7 +45,7 @@ namespace Privenex.Tests.Part004
                 desde = Registro004.Largo("smtp.log");
                 Assert.Equal(HttpStatusCode.OK, correr());
                 Assert.DoesNotContain(mail, Registro004.Desde("smtp.log", desde));
-                Assert.Equal(HttpStatusCode.BadRequest, Api.Post("api/SubcuentaSIM/ProcesarDatosConsultaDepositosSCM", new { despacho = "x" }, null).StatusCode);
+                Assert.Equal(HttpStatusCode.BadRequest, api.Post("api/SubcuentaSIM/ProcesarDatosConsultaDepositosSCM", new { despacho = "x" }).StatusCode);
             }
             finally { Db.Escalar("DELETE FROM Depositos_SubCuenta WHERE " + Clave + "; DELETE FROM DatosConsultaDepositosSCM WHERE " + Clave); }
         }

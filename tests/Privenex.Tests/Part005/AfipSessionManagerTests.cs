@@ -19,6 +19,16 @@ namespace Privenex.Tests.Part005
         }
 
         [Fact]
+        public void LoginWithValidate_SinSesion_EntraConElCuitDeLoginYDevuelveSuResultado()
+        {
+            Afip.closeSession("20123456786");
+            var Rechazado = Afip.loginWithValidate("20123456786", "mala", "30712345671", "001");
+            Assert.Equal("False|Clave o usuario incorrecto", Rechazado.Estado + "|" + Rechazado.Msg);
+            Assert.True(Afip.loginWithValidate("20123456786", "Raul2024", "30712345671", "001").Estado);
+            Assert.Equal("20123456786", Afip.getSessionInfo("20123456786").responseObject.cuit);
+        }
+
+        [Fact]
         public void LoginMariaConToken_AbreLaSesionYTerminaEnLaLicenciaRechazada()
         {
             Afip.closeSession("20123456786");

@@ -22,7 +22,7 @@ namespace Privenex.AutomatizadorMaria.Datos.DA
         {
             return BaseDA.Seleccionar("SELECT * FROM ArchivoDespacho WHERE UserId = @UserId ORDER BY ID DESC", L => new ArchivoDespacho
             {
-                Nombre = BaseDA.Texto(L["Nombre"]), IEXT = BaseDA.Texto(L["IEXT"]), Subregimen = BaseDA.Texto(L["Subregimen"]),
+                ID = (int)BaseDA.Entero(L["ID"]), Nombre = BaseDA.Texto(L["Nombre"]), IEXT = BaseDA.Texto(L["IEXT"]), Subregimen = BaseDA.Texto(L["Subregimen"]),
                 CuitDespachante = BaseDA.Texto(L["CuitDespachante"]), CuitImpoExpo = BaseDA.Texto(L["CuitImpoExpo"]), Aduana = BaseDA.Texto(L["Aduana"]),
                 Hash = BaseDA.Texto(L["Hash"]), UserId = BaseDA.Texto(L["UserId"]), FechaCreado = (System.DateTime)L["FechaCreado"],
                 Progreso = BaseDA.Entero(L["Progreso"]), DescripcionProgreso = BaseDA.Texto(L["DescripcionProgreso"]), Error = BaseDA.Texto(L["Error"])

@@ -5,6 +5,7 @@ namespace Privenex.AutomatizadorMaria.Modelo.Model
     /// <summary>Archivo de despacho subido por un usuario; el automatizador lo procesa e informa su progreso.</summary>
     public class ArchivoDespacho
     {
+        public int ID { get; set; }
         public string Nombre { get; set; }
         public string IEXT { get; set; }
         public string Subregimen { get; set; }

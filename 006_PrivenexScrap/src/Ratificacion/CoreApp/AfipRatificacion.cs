@@ -132,14 +132,13 @@ namespace Privenex.Scrap.Ratificacion.CoreApp
 				// retrieve session info to resync cookies from session manager for cuit
 				var sessionInfo = afipSessionApi.GetSessionInfo(Ratificacion.CuitLogin);
 				// Unlike TryRatificarDespacho, this dry run logs the failure and keeps going.
-				// FoundSession and WasAbleToRetrieveApp are then set to true whatever the status
-				// code was.
+				// FoundSession and WasAbleToRetrieveApp tell whether each status code was OK.
 				if (sessionInfo.ParsedResponse.StatusCode != System.Net.HttpStatusCode.OK)
 				{
 					Ratificacion.ResultMessage = $"Failed to retrieve session info for {Ratificacion.CuitLogin}";
 					LogsUtils.Loguear(Ratificacion.ResultMessage, TipoLogEnum.ERROR);
 				}
-				rs.FoundSession = true;
+				rs.FoundSession = sessionInfo.ParsedResponse.StatusCode == System.Net.HttpStatusCode.OK;
 
 				var app = afipSessionApi.GetApp(Ratificacion.CuitLogin, "gestion_raf", Password: Ratificacion.PassLogin);
 				if (app.ParsedResponse.StatusCode != System.Net.HttpStatusCode.OK)
@@ -147,7 +146,7 @@ namespace Privenex.Scrap.Ratificacion.CoreApp
 					Ratificacion.ResultMessage = $"Failed to retrieve app gestion_raf for {Ratificacion.CuitLogin}";
 					LogsUtils.Loguear(Ratificacion.ResultMessage, TipoLogEnum.ERROR);
 				}
-				rs.WasAbleToRetrieveApp = true;
+				rs.WasAbleToRetrieveApp = app.ParsedResponse.StatusCode == System.Net.HttpStatusCode.OK;
 
 				// mgen entrada builds these internal VIEWSTATE kind of values for later use
 				ServiceCredentialAfip cred = app?.ParsedResponse?.ResponseObject?.ServiceCredential;

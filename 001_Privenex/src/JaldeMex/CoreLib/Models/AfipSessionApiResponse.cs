@@ -31,7 +31,9 @@ namespace Privenex.JaldeMex.CoreLib.Models
             using (StreamReader reader = new StreamReader(stream))
             {
                 ExceptionBodyText = reader.ReadToEnd();
-                ParsedResponse = JsonConvert.DeserializeObject<ApiResponseWrapper<T>>(ExceptionBodyText);
+                // Un cuerpo que no es JSON (una página de error) queda solo en ExceptionBodyText.
+                try { ParsedResponse = JsonConvert.DeserializeObject<ApiResponseWrapper<T>>(ExceptionBodyText); }
+                catch (JsonException) { }
             }
         }
     }

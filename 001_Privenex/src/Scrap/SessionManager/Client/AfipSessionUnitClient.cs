@@ -14,9 +14,9 @@ namespace Privenex.Scrap.SessionManager.Client
         public DateTime LastRefresh { get; set; }
         public int RefreshCount { get; set; } = 0;
         public List<ResponseAfip> RequestResults { get; set; }
-        public AfipSessionUnitClient(AfipSession Session, string Id)
+        public AfipSessionUnitClient(AfipSession Afip, string Id)
         {
-            Afip = Session;
+            this.Afip = Afip;
             this.Id = Id;
         }
     }
