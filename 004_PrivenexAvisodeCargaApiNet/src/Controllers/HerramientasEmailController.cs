@@ -307,7 +307,7 @@ body.AppendLine("</html>");
                         Port = Convert.ToInt32(ConfigurationManager.AppSettings["portSMTP"]),
                         UseDefaultCredentials = false,
                         Credentials = new System.Net.NetworkCredential(ConfigurationManager.AppSettings["usuarioSMTP"], ConfigurationManager.AppSettings["passwordSMTP"]),
-                        EnableSsl = false,
+                        EnableSsl = true,
                     };
 
                     var mailMessage = new System.Net.Mail.MailMessage();
@@ -368,7 +368,7 @@ body.AppendLine("</html>");
                         Port = (portSTMP), // Puerto SMTP según tu proveedor de correo
                         UseDefaultCredentials = false,
                         Credentials = new System.Net.NetworkCredential(usuarioSTMP, passwordSTMP),
-                        EnableSsl = false,
+                        EnableSsl = true,
                     };
 
                     var mailMessage = new System.Net.Mail.MailMessage();
@@ -438,7 +438,7 @@ body.AppendLine("</html>");
                         Port = (portSTMP), // Puerto SMTP según tu proveedor de correo
                         UseDefaultCredentials = false,
                         Credentials = new System.Net.NetworkCredential(usuarioSTMP, passwordSTMP),
-                        EnableSsl = false,
+                        EnableSsl = true,
                     };
 
                     var mailMessage = new System.Net.Mail.MailMessage();

@@ -183,7 +183,7 @@ namespace Privenex.Tests.Part004
                 Assert.NotEqual(DBNull.Value, Db.Escalar("SELECT FechaCierreIngresoDeposito FROM NotificacionCierreIngresoDeposito WHERE Generadorid = @p0", cerrado));
                 Assert.Equal(DBNull.Value, Db.Escalar("SELECT FechaCierreIngresoDeposito FROM NotificacionCierreIngresoDeposito WHERE Generadorid = @p0", abierto));
                 string smtp = Registro004.Desde("smtp.log", desde);
-                Assert.Contains("To: 22001MANI000321A." + m + "@despachos.example'\nb'Subject: Notificacion de Documentos de Transporte (Manifiesto: 22001MANI000321A)", smtp);
+                Assert.Contains("To: 22001MANI000321A." + m + "@despachos.example\nSubject: Notificacion de Documentos de Transporte (Manifiesto: 22001MANI000321A)", smtp);
                 Assert.DoesNotContain("22001MANI000322B." + m, smtp);
                 Assert.Equal(HttpStatusCode.BadRequest, api.Post("api/KitMaria/ProcesarNotificacionesCierreIngresoDeposito", new { despacho = "x" }).StatusCode);
             }

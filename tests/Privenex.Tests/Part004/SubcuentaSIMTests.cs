@@ -40,7 +40,7 @@ namespace Privenex.Tests.Part004
                 Assert.NotEqual(DBNull.Value, Db.Escalar("SELECT FechaUltimaConsulta FROM DatosConsultaDepositosSCM WHERE Generadorid = @p0", id));
                 string smtp = Registro004.Desde("smtp.log", desde);
                 foreach (string nro in new[] { "0000123456", "0000123457" })
-                    Assert.Contains("To: " + mail + "'\nb'Subject: Notificacion de Nuevo Deposito Detectado  (Nro.Deposito: " + nro + ")", smtp);
+                    Assert.Contains("To: " + mail + "\nSubject: Notificacion de Nuevo Deposito Detectado  (Nro.Deposito: " + nro + ")", smtp);
 
                 desde = Registro004.Largo("smtp.log");
                 Assert.Equal(HttpStatusCode.OK, correr());
