@@ -290,6 +290,9 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
         {
             try
             {
+                // El número es el del despacho (IDDT) en la lista de los despachantes del usuario.
+                List<string> CUITsDespachantes = GetUsuarioLogueado().Despachantes.Select(D => D.CUIT).ToList();
+                if (!DespachoDA.Seleccionar(NoSetCamposExtendidos: true, Despachantes: CUITsDespachantes).Any(D => D.IDDT == NroDespacho)) { return SinPermiso(); }
                 byte[] response = DespachoUtils.ObtenerPDF(NroDespacho);
                 if (response == null)
                 {

@@ -71,10 +71,11 @@ namespace Privenex.Tests.Part004
                 Assert.Equal(Encoding.UTF8.GetBytes(Texto), File.ReadAllBytes(RutaArchivos + ID + ".txt"));
 
                 // Sin poder escribir la copia en la carpeta, el archivo no queda registrado y el error es el 5.
+                string SinCopia = "REF-" + Guid.NewGuid().ToString("N");
                 System.Diagnostics.Process.Start("chmod", "555 " + RutaArchivos).WaitForExit();
-                var SinCopia = Ok(Enviar(HttpMethod.Post, "SubirArchivos", new MultipartFormDataContent { { new ByteArrayContent(Encoding.UTF8.GetBytes(Texto.Replace("REF-004", "REF-004-SIN-COPIA"))), "a", "bueno.txt" } }));
-                Assert.Equal("0|5", SinCopia[0]["ArchivoID"] + "|" + SinCopia[0]["Errores"][0]["Codigo"]);
-                Assert.Equal(0L, Escalar("SELECT COUNT(*) FROM ArchivoDespacho WHERE IEXT = 'REF-004-SIN-COPIA'"));
+                var Resultado5 = Ok(Enviar(HttpMethod.Post, "SubirArchivos", new MultipartFormDataContent { { new ByteArrayContent(Encoding.UTF8.GetBytes(Texto.Replace("REF-004", SinCopia))), "a", "bueno.txt" } }));
+                Assert.Equal("0|5", Resultado5[0]["ArchivoID"] + "|" + Resultado5[0]["Errores"][0]["Codigo"]);
+                Assert.Equal(0L, Escalar("SELECT COUNT(*) FROM ArchivoDespacho WHERE IEXT = @p0", SinCopia));
             }
             finally
             {
@@ -242,6 +243,10 @@ namespace Privenex.Tests.Part004
             string Nro = "26073IC04" + Guid.NewGuid().ToString("N").Substring(0, 8).ToUpper();
             byte[] Pdf = Encoding.ASCII.GetBytes("%PDF-1.4 " + Nro);
             File.WriteAllBytes(RutaPDF + Nro + ".pdf", Pdf);
+            File.WriteAllBytes(RutaPDF + Nro + "A.pdf", Pdf);
+            Despacho(new { IDDT = Nro, CDDTAGR = Uno });
+            Despacho(new { IDDT = Nro + "X", CDDTAGR = Dos });
+            Despacho(new { IDDT = Nro + "A", CDDTAGR = Ajeno });
             try
             {
                 var Respuesta = Enviar(HttpMethod.Get, "DescargarPDFOficializado?NroDespacho=" + Nro);
@@ -251,10 +256,12 @@ namespace Privenex.Tests.Part004
                 var Error = Enviar(HttpMethod.Get, "DescargarPDFOficializado?NroDespacho=" + Nro + "X");
                 Assert.Equal(HttpStatusCode.InternalServerError, Error.StatusCode);
                 Assert.Equal("\"Couldn't find file\"", Error.Content.ReadAsStringAsync().Result);
+                Assert.Equal(HttpStatusCode.Forbidden, Enviar(HttpMethod.Get, "DescargarPDFOficializado?NroDespacho=" + Nro + "A").StatusCode);
             }
             finally
             {
                 File.Delete(RutaPDF + Nro + ".pdf");
+                File.Delete(RutaPDF + Nro + "A.pdf");
             }
         }
 
