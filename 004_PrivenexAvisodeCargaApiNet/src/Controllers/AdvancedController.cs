@@ -223,8 +223,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
         {
             try
             {
-                AutomatizadorMaria_DDT dto = DespachoDA.Seleccionar(DespachoID: DespachoID, NoSetCamposExtendidos: true).FirstOrDefault();
-                if (dto != null && !EsDeSusDespachantes(GetUsuarioLogueado(), dto.CDDTAGR)) { return SinPermiso(); }
+                if (EsDespachoAjeno(GetUsuarioLogueado(), DespachoID)) { return SinPermiso(); }
                 DespachoMariaView DespachoView = DespachoLogica.ObtenerDespacho(DespachoID);
                 if (DespachoView == null) { throw new InvalidOperationException(string.Format("No se encontró el despacho ID {0}", DespachoID)); }
                 return this.Request.CreateResponse(HttpStatusCode.OK, DespachoView);
@@ -245,8 +244,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
         {
             try
             {
-                AutomatizadorMaria_DDT dto = DespachoDA.Seleccionar(DespachoID: DespachoID, NoSetCamposExtendidos: true).FirstOrDefault();
-                if (dto != null && !EsDeSusDespachantes(GetUsuarioLogueado(), dto.CDDTAGR)) { return SinPermiso(); }
+                if (EsDespachoAjeno(GetUsuarioLogueado(), DespachoID)) { return SinPermiso(); }
                 DespachoMariaView DespachoView = DespachoLogica.ObtenerDespacho(DespachoID);
                 if (DespachoView == null) { throw new InvalidOperationException(string.Format("No se encontró el despacho ID {0}", DespachoID)); }
                 //Calculo los minutos restantes para responder la pregunta
@@ -292,7 +290,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
             {
                 // El número es el del despacho (IDDT) en la lista de los despachantes del usuario.
                 List<string> CUITsDespachantes = GetUsuarioLogueado().Despachantes.Select(D => D.CUIT).ToList();
-                if (!DespachoDA.Seleccionar(NoSetCamposExtendidos: true, Despachantes: CUITsDespachantes).Any(D => D.IDDT == NroDespacho)) { return SinPermiso(); }
+                if (!DespachoDA.Seleccionar(NoSetCamposExtendidos: true, Despachantes: CUITsDespachantes, IDDT: NroDespacho).Any()) { return SinPermiso(); }
                 byte[] response = DespachoUtils.ObtenerPDF(NroDespacho);
                 if (response == null)
                 {
@@ -487,7 +485,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
             {
                 UtilidadesUsuario User = GetUsuarioLogueado();
                 // Un ID que ya no existe no tiene nada que borrar; los demás deben ser de sus despachantes, o no se borra ninguno.
-                if (DespachosID.Any(ID => DespachoDA.Seleccionar(DespachoID: ID, NoSetCamposExtendidos: true).Any(D => !EsDeSusDespachantes(User, D.CDDTAGR)))) { return SinPermiso(); }
+                if (DespachosID.Any(ID => EsDespachoAjeno(User, ID))) { return SinPermiso(); }
                 foreach (int ID in DespachosID)
                 {
                     AutomatizadorMaria_DDT dto = DespachoDA.Seleccionar(DespachoID: ID, NoSetCamposExtendidos: true).FirstOrDefault();
@@ -535,6 +533,12 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
         private static bool EsDeSusDespachantes(UtilidadesUsuario User, string CuitDespachante)
         {
             return User.Despachantes.Any(D => D.CUIT.Trim() == (CuitDespachante ?? "").Trim());
+        }
+
+        /// <summary>Si el despacho existe y no es de uno de los despachantes del usuario.</summary>
+        private static bool EsDespachoAjeno(UtilidadesUsuario User, int DespachoID)
+        {
+            return DespachoDA.Seleccionar(DespachoID: DespachoID, NoSetCamposExtendidos: true).Any(D => !EsDeSusDespachantes(User, D.CDDTAGR));
         }
 
         private HttpResponseMessage SinPermiso()

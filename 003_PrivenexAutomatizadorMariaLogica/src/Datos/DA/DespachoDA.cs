@@ -15,12 +15,12 @@ namespace Privenex.AutomatizadorMaria.Datos.DA
             "PerfilVentanasMariaID", "DatosValidos" };
 
         /// <summary>
-        /// Filtra por cada argumento dado (ID, CUITs de despachante). BooleanoSinBloqueoLectura lee sin esperar bloqueos
+        /// Filtra por cada argumento dado (ID, CUITs de despachante, número IDDT). BooleanoSinBloqueoLectura lee sin esperar bloqueos
         /// (READ UNCOMMITTED); salvo NoSetCamposExtendidos, carga también el perfil de ventanas. BooleanoNOVento no cambia
         /// la consulta: ningún llamador muestra qué excluiría.
         /// </summary>
         public static List<AutomatizadorMaria_DDT> Seleccionar(int? DespachoID = null, bool BooleanoNOVento = false, bool BooleanoSinBloqueoLectura = false,
-            bool NoSetCamposExtendidos = false, List<string> Despachantes = null)
+            bool NoSetCamposExtendidos = false, List<string> Despachantes = null, string IDDT = null)
         {
             var Parametros = new List<SqlParameter>();
             string Sql = "SELECT d.*, p.Nombre AS PerfilNombre, p.UserId AS PerfilUserId FROM AutomatizadorMaria_DDT d " +
@@ -32,6 +32,11 @@ namespace Privenex.AutomatizadorMaria.Datos.DA
             }
             if (Despachantes != null)
                 Sql += " AND d.CDDTAGR IN " + BaseDA.Lista(Despachantes.Select(D => D.Trim()).ToList(), "@Despachante", Parametros);
+            if (IDDT != null)
+            {
+                Sql += " AND d.IDDT = @IDDT";
+                Parametros.Add(BaseDA.P("@IDDT", IDDT));
+            }
             if (BooleanoSinBloqueoLectura)
                 Sql = "SET TRANSACTION ISOLATION LEVEL READ UNCOMMITTED; " + Sql;
             return BaseDA.Seleccionar(Sql + " ORDER BY d.ID", L => Cargar(L, NoSetCamposExtendidos), Parametros.ToArray());
