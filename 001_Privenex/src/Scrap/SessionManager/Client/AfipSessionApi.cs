@@ -37,7 +37,7 @@ namespace Privenex.Scrap.SessionManager.Client
             }
         }
 
-        private static string Q(string value)
+        private static string EscaparParametro(string value)
         {
             return value is null ? string.Empty : Uri.EscapeDataString(value);
         }
@@ -49,7 +49,7 @@ namespace Privenex.Scrap.SessionManager.Client
                 using (WebClient client = new WebClient())
                 {
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
-                    string ApiResp = client.DownloadString(ApiUrl + $"/AfipSession/Login?Cuit={Q(Cuit)}&Password={Q(Password)}&Token={Q(Token)}&Id={Q(Id)}&Captcha={Q(Captcha)}");
+                    string ApiResp = client.DownloadString(ApiUrl + $"/AfipSession/Login?Cuit={EscaparParametro(Cuit)}&Password={EscaparParametro(Password)}&Token={EscaparParametro(Token)}&Id={EscaparParametro(Id)}&Captcha={EscaparParametro(Captcha)}");
                     return new AfipSessionApiResponse<ResponseAfip>(ApiResp);
                 }
             }
@@ -66,7 +66,7 @@ namespace Privenex.Scrap.SessionManager.Client
                 using (WebClient client = new WebClient())
                 {
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
-                    string ApiResp = client.DownloadString($"{ApiUrl}/AfipSession/GetApp?Cuit={Q(Cuit)}&Service={Q(Service)}&Password={Q(Password)}&Token={Q(Token)}&KillOnFail={KillOnFail}");
+                    string ApiResp = client.DownloadString($"{ApiUrl}/AfipSession/GetApp?Cuit={EscaparParametro(Cuit)}&Service={EscaparParametro(Service)}&Password={EscaparParametro(Password)}&Token={EscaparParametro(Token)}&KillOnFail={KillOnFail}");
                     return new AfipSessionApiResponse<ResponseAppAfip>(ApiResp);
                 }
             }
@@ -83,7 +83,7 @@ namespace Privenex.Scrap.SessionManager.Client
                 using (WebClient client = new WebClient())
                 {
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
-                    string ApiResp = client.DownloadString(ApiUrl + $"/AfipSession/GetSessionInfo?Cuit={Q(Cuit)}");
+                    string ApiResp = client.DownloadString(ApiUrl + $"/AfipSession/GetSessionInfo?Cuit={EscaparParametro(Cuit)}");
                     return new AfipSessionApiResponse<AfipSessionUnitClient>(ApiResp);
                 }
             }
@@ -100,7 +100,7 @@ namespace Privenex.Scrap.SessionManager.Client
                 using (WebClient client = new WebClient())
                 {
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
-                    string ApiResp = client.DownloadString(ApiUrl + $"/AfipSession/ListSessions?Id={Q(Id)}");
+                    string ApiResp = client.DownloadString(ApiUrl + $"/AfipSession/ListSessions?Id={EscaparParametro(Id)}");
                     return new AfipSessionApiResponse<IEnumerable<AfipSessionUnitClient>>(ApiResp);
                 }
             }
@@ -117,7 +117,7 @@ namespace Privenex.Scrap.SessionManager.Client
                 using (WebClient client = new WebClient())
                 {
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
-                    string ApiResp = client.DownloadString(ApiUrl + $"/AfipSession/RemoveSessionByCuit?Cuit={Q(Cuit)}");
+                    string ApiResp = client.DownloadString(ApiUrl + $"/AfipSession/RemoveSessionByCuit?Cuit={EscaparParametro(Cuit)}");
                     return new AfipSessionApiResponse<string>(ApiResp);
                 }
             }
@@ -134,7 +134,7 @@ namespace Privenex.Scrap.SessionManager.Client
                 using (WebClient client = new WebClient())
                 {
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
-                    string ApiResp = client.DownloadString(ApiUrl + $"/AfipSession/RemoveSessionById?Id={Q(Id)}");
+                    string ApiResp = client.DownloadString(ApiUrl + $"/AfipSession/RemoveSessionById?Id={EscaparParametro(Id)}");
                     return new AfipSessionApiResponse<string>(ApiResp);
                 }
             }
