@@ -14,7 +14,7 @@ namespace Privenex.Scrap.Ratificacion.CoreApp
             // open.
             Console.ReadKey();
             Console.WriteLine("wwwwww");
-            AfipRatificacion i = new AfipRatificacion();
+            AfipRatificacion afipRatificacion = new AfipRatificacion();
             RatificacionModel ratificacionModel = new RatificacionModel();
             // Sample declaration identifier split into its form fields; each value is sent as-is
             // into the matching text box.
