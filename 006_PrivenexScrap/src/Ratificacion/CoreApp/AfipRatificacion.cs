@@ -430,7 +430,7 @@ namespace Privenex.Scrap.Ratificacion.CoreApp
 		{
 			var reqRatifAuth = AfipRequestBuilder.DefaultGetRequest(UrisAfip.PortalCfIndexCompat, UrisAfip.PortalCfRatificacionAuth(Cuit), Cookies);
 			var htmlDoc = Privenex.Scrap.AfipShared.CoreLib.Shared.GetHtml(reqRatifAuth, Cookies, nameof(GetRatificacionAutorizacion));
-			var htmlNodesRatifAuth = AfipParser.GetTokenSignJson(htmlDoc, CapturedValues);
+			AfipParser.GetTokenSignJson(htmlDoc, CapturedValues);
 		}
 	}
 }
