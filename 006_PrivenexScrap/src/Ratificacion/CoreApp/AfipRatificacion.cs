@@ -185,16 +185,16 @@ namespace Privenex.Scrap.Ratificacion.CoreApp
 					// The agent combo is listed, but it is never posted in the dry run.
 					rs.RequiresPostComboAgente = true;
 
-					// validate CUIT combo item exists prior to post
-					var cuitsTipoAgente = docComboEmpresa.DocumentNode.Descendants("select")
+					// validate TipoAgente combo item exists
+					var comboTipoAgente = docComboEmpresa.DocumentNode.Descendants("select")
 						.FirstOrDefault((HtmlNode x) => x.GetAttributeValue("name", null) == "cmbTipoAgente")
 						?.Descendants("option")
 						?.ToDictionary((HtmlNode x) => x.GetDirectInnerText(), (HtmlNode x) => x.GetAttributeValue("value", null));
-					if (cuitsTipoAgente != null && cuitsTipoAgente.Any())
+					if (comboTipoAgente != null && comboTipoAgente.Any())
 					{
 						rs.WasAbleToPostComboAgente = true;
-						rs.ComboAgenteValues = cuitsTipoAgente;
-						if (!string.IsNullOrWhiteSpace(Ratificacion.TipoAgente) && !cuitsTipoAgente.Any(x => x.Value == Ratificacion.TipoAgente))
+						rs.ComboAgenteValues = comboTipoAgente;
+						if (!string.IsNullOrWhiteSpace(Ratificacion.TipoAgente) && !comboTipoAgente.Any(x => x.Value == Ratificacion.TipoAgente))
 						{
 							var warnMsg = $"No se encontró el tipo agente {Ratificacion.TipoAgente} en el combo";
 							rs.Remarks = warnMsg;
