@@ -338,12 +338,11 @@ namespace Privenex.Scrap.Ratificacion.CoreApp
 			Cookies = reqSend.CookieContainer;
 		}
 
-		private HtmlDocument PostComboEmpresa(string Cuit, out bool ShouldPostDespa)
+		private HtmlDocument PostComboEmpresa(string Cuit, out bool WasComboAgenteAdded)
 		{
-			// The out flag is named ShouldPostDespa, but the caller reads it as
-			// wasComboAgenteAdded. It is true when the response mentions cmbtipoagente anywhere,
+			// The out flag is true when the response mentions cmbtipoagente anywhere,
 			// compared case-insensitively.
-			ShouldPostDespa = false;
+			WasComboAgenteAdded = false;
 			// shoot js 'change' event to load / perform the actual post
 			// sets cmbEmpresa as the combobox which dictates the 'change', required to be set for the post to work without js callback server-side errors
 			// sets the sender (__EVENTTARGET) as "cmbEmpresa"
@@ -363,7 +362,7 @@ namespace Privenex.Scrap.Ratificacion.CoreApp
 			// check combobox for TipoAgente
 			if (htmlDoc.DocumentNode.InnerHtml.ToLower().Contains("cmbtipoagente"))
 			{
-				ShouldPostDespa = true;
+				WasComboAgenteAdded = true;
 			}
 			return htmlDoc;
 		}
