@@ -79,12 +79,6 @@ namespace Privenex.AutomatizadorMaria.Logica
                         // written to disk.
                         ArchivoDespacho.Hash = SeguridadUtils.ObtenerHashString(ArchivoBytes, MetodoHashEnum.SHA1);
                         
-
-                        ArchivoDespacho.IEXT = (ArchivoDespacho.IEXT);
-                        ArchivoDespacho.Subregimen = ArchivoDespacho.Subregimen;
-                        ArchivoDespacho.CuitDespachante = ArchivoDespacho.CuitDespachante;
-                        ArchivoDespacho.Aduana = ArchivoDespacho.Aduana;
-
                         int resultadoInsert = 0;
                         resultadoInsert = ArchivoDespachoDA.Insertar(ArchivoDespacho);
 
