@@ -79,8 +79,7 @@ namespace Privenex.AutomatizadorMaria.Logica
                         // written to disk.
                         ArchivoDespacho.Hash = SeguridadUtils.ObtenerHashString(ArchivoBytes, MetodoHashEnum.SHA1);
                         
-                        int resultadoInsert = 0;
-                        resultadoInsert = ArchivoDespachoDA.Insertar(ArchivoDespacho);
+                        int resultadoInsert = ArchivoDespachoDA.Insertar(ArchivoDespacho);
 
                         // A zero result from the insert means no record, so nothing is written and
                         // ArchivoID stays 0.
