@@ -161,27 +161,27 @@ namespace Privenex.AutomatizadorMaria.Logica
                     {
                         // Only the part between the first and second '=' is kept. IEXT alone is
                         // not trimmed.
-                        ArchivoDespacho.IEXT = (linea.Split('=')[1]);
+                        ArchivoDespacho.IEXT = linea.Split('=')[1];
                         ContarCamposLeidos = ContarCamposLeidos + 1;
                     }
                     else if (linea.ToUpper().StartsWith("ISTA="))
                     {
-                        ArchivoDespacho.Subregimen = (linea.Split('=')[1].Trim());
+                        ArchivoDespacho.Subregimen = linea.Split('=')[1].Trim();
                         ContarCamposLeidos = ContarCamposLeidos + 1;
                     }
                     else if (linea.ToUpper().StartsWith("CDDTBUR="))
                     {
-                        ArchivoDespacho.Aduana = (linea.Split('=')[1].Trim());
+                        ArchivoDespacho.Aduana = linea.Split('=')[1].Trim();
                         ContarCamposLeidos = ContarCamposLeidos + 1;
                     }
                     else if (linea.ToUpper().StartsWith("CDDTAGR="))
                     {
-                        ArchivoDespacho.CuitDespachante = (linea.Split('=')[1].Trim());
+                        ArchivoDespacho.CuitDespachante = linea.Split('=')[1].Trim();
                         ContarCamposLeidos = ContarCamposLeidos + 1;
                     }
                     else if (linea.ToUpper().StartsWith("NDDTIMMIOE"))
                     {
-                        ArchivoDespacho.CuitImpoExpo = (linea.Split('=')[1].Trim());
+                        ArchivoDespacho.CuitImpoExpo = linea.Split('=')[1].Trim();
                         ContarCamposLeidos = ContarCamposLeidos + 1;
                     }
                     // Stops after five matched lines, counting duplicates, so later fields may be
