@@ -106,7 +106,7 @@ namespace Privenex.AutomatizadorMaria.Logica
             DespachoMaria.UltimasNotificaciones.AddRange(NotificacionMariaDA.SeleccionarPorImpoExpo(new List<string>() { DespachoMaria.DDT.NDDTIMMIOE }).Select(N => N.ToView()).ToList());
 
             //PROCESAR_EVENTOS
-            if (DespachoMaria.DDT.EstadoValidacionID == 4 || DespachoMaria.DDT.EstadoOficializacionID == 4)
+            if (DespachoMaria.DDT.EstadoValidacionID == (int)EstadoValidacionEnum.Consultando_Maria || DespachoMaria.DDT.EstadoOficializacionID == (int)EstadoOficializacionEnum.Consultando_Maria)
             {
                 //INICIO - Plataforma (Pregunta)
                 var Source = int.Parse(ConfigurationManager.AppSettings["Source"]);
