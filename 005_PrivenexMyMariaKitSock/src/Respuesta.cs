@@ -46,10 +46,10 @@ namespace Privenex.MyMaria.KitSock
 	}
 
     /// <summary>
-    /// Query data plus the shared outcome inherited from r. Check Exito before reading
+    /// Query data plus the shared outcome inherited from Respuesta. Check Exito before reading
     /// ConsultaAvisoDatos, which stays null unless filled.
     /// </summary>
-    public class RespuestaConsultaAviso:r{
+    public class RespuestaConsultaAviso:Respuesta{
 	   public ConsultaAviso ConsultaAvisoDatos;
     }
 
@@ -189,7 +189,7 @@ namespace Privenex.MyMaria.KitSock
     /// <summary>
     /// Single-declaration response. DespachoOficializado is null until a caller assigns it.
     /// </summary>
-    public class RespuestaDespachoOficializado:r{
+    public class RespuestaDespachoOficializado:Respuesta{
 	   public DespachosOficializados DespachoOficializado;
     }
 
@@ -209,7 +209,7 @@ namespace Privenex.MyMaria.KitSock
         public string Aduana;
     }
 
-	public class RespuestaCaratula:r
+	public class RespuestaCaratula:Respuesta
     {
 		public Caratulas Caratula;
 	}
@@ -217,7 +217,7 @@ namespace Privenex.MyMaria.KitSock
 	/// <summary>
 	/// List response. The list starts null, not empty, so callers must allocate it.
 	/// </summary>
-	public class RespuestaDespachosOficializados:r
+	public class RespuestaDespachosOficializados:Respuesta
     {
 		public List<DespachosOficializados> ListDespachosOficializados;
 	}
@@ -283,7 +283,7 @@ namespace Privenex.MyMaria.KitSock
     /// <summary>
     /// IdentificadorAVC sits beside the notice data rather than inside AvisoDeCarga.
     /// </summary>
-    public class RespuestaAvisoDeCarga:r
+    public class RespuestaAvisoDeCarga:Respuesta
     {
 		public AvisoDeCarga AvisoDeCargaDatos;
 		public string IdentificadorAVC;
@@ -407,7 +407,7 @@ namespace Privenex.MyMaria.KitSock
         public string DepConSaldoPendiente;
     }
 
-    public class RespuestaConsultaGarantias:r
+    public class RespuestaConsultaGarantias:Respuesta
     {
 		public List<ConsultaGarantia> ConsultaGarantias;
 	}
@@ -453,7 +453,7 @@ namespace Privenex.MyMaria.KitSock
 		public string Disponibilidad;
 	}
 
-	public class RespuestaConsultaManifiestos:r
+	public class RespuestaConsultaManifiestos:Respuesta
     {
 		public List<ConsultaManifiesto> consultaManifiesto;
 	}
@@ -462,22 +462,22 @@ namespace Privenex.MyMaria.KitSock
     /// The public field names differ per table (consultaTablaMAG, consultaAeroPuertos,
     /// consultaPuertos), so each response is read by its own name.
     /// </summary>
-    public class RespuestaConsultaTablaMAG : r
+    public class RespuestaConsultaTablaMAG : Respuesta
     {
         public List<ConsultaMAG> consultaTablaMAG;
     }
-    public class RespuestaConsultaTablaCIE : r
+    public class RespuestaConsultaTablaCIE : Respuesta
     {
         public List<ConsultaCIE> consultaAeroPuertos;
     }
-    public class RespuestaConsultaTablaPOR : r
+    public class RespuestaConsultaTablaPOR : Respuesta
     {
         public List<ConsultaPOR> consultaPuertos;
     }
     /// <summary>
     /// Holds a single package record, not a list.
     /// </summary>
-    public class RespuestaConsultaBultos : r
+    public class RespuestaConsultaBultos : Respuesta
     {
         public ConsultaBultos consultaBultos;
     }
@@ -996,7 +996,7 @@ namespace Privenex.MyMaria.KitSock
             }
         }
     }
-    public class RespuestaSubCuenta:r
+    public class RespuestaSubCuenta:Respuesta
     {
 		public List<SubCuenta> ListSubCuenta;
 	}
@@ -1094,7 +1094,7 @@ namespace Privenex.MyMaria.KitSock
 		public string FechaOficializado;
     }
 
-	public class RespuestaCancelacion:r{
+	public class RespuestaCancelacion:Respuesta{
 		public Cancelacion CancelacionDatos;
 	}
 
@@ -1102,7 +1102,7 @@ namespace Privenex.MyMaria.KitSock
     /// Base of the query responses. It always starts with a non-null failed Resultado. CodError,
     /// Exito and Msg read through to whichever Resultado is current.
     /// </summary>
-    public class r
+    public class Respuesta
     {
         private Resultado result = new Resultado();
 
@@ -1154,7 +1154,7 @@ namespace Privenex.MyMaria.KitSock
     }
 
     /// <summary>
-    /// Standalone status for the socket layer, not derived from r. It has no parameterless
+    /// Standalone status for the socket layer, not derived from Respuesta. It has no parameterless
     /// constructor.
     /// </summary>
     public class RespuestaKitSock
