@@ -43,7 +43,6 @@ namespace Privenex.MyMaria.KitSock
     public class AfipSessionManager {
         public RespuestaKitSock loginWithValidate(string cuitLogin, string clave, string cuitDespa, string aduana) {
                         
-            var session1 = new LoginMariaAfip();
             
 
             AfipSessionStatus respuesta1 = null;

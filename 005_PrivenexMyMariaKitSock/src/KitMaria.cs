@@ -289,8 +289,7 @@ namespace Privenex.MyMaria.KitSock
 
                         if (respuestaKit[i] > 1)
                         {
-                            DespachosOficializados despacho = new DespachosOficializados();
-                            despacho = new DespachosOficializados
+                            DespachosOficializados despacho = new DespachosOficializados
                             {
                                 Despacho = respuestaKit.GetField(i, 0),
                                 FechaOficializacion = respuestaKit.GetField(i, 1),
@@ -597,8 +596,7 @@ namespace Privenex.MyMaria.KitSock
 
                         if (respuestaKit[i] > 1)
                         {
-                            SubCuenta subCuenta = new SubCuenta();
-                            subCuenta = new SubCuenta
+                            SubCuenta subCuenta = new SubCuenta
                             {
                                 Anio = respuestaKit.GetField(i, 0),
                                 TipoSubCuenta = respuestaKit.GetField(i, 1),
@@ -656,8 +654,7 @@ namespace Privenex.MyMaria.KitSock
 
                     for (short i = 1; i < respuestaKit.MaxLine; i++)// lineas
                     {
-                        ConsultaGarantia consulta = new ConsultaGarantia();
-                        consulta = new ConsultaGarantia
+                        ConsultaGarantia consulta = new ConsultaGarantia
                         {
                             NroGarantia = respuestaKit.GetField(i, 0),
                             ClaseGarantia = respuestaKit.GetField(i, 1),

@@ -58,9 +58,7 @@ namespace Privenex.MyMaria.KitSock
         public RespuestaKitSock loginMaria(TokenKitLogin tokenKit) {
             try {
                 MyLog.getLog("PrivenexMyMariaKitSock").Debug("INI loginMaria");
-                KITSOCK32.SrvBuf srv = null;
-
-                srv = getSrvBuf();
+                KITSOCK32.SrvBuf srv = getSrvBuf();
                 srv.Service = "sd_conexion";
                 String cadena = "LDAP" + tokenKit.Cuil + "DESP" + tokenKit.TipoTarjeta + tokenKit.Cuit + tokenKit.TimeStamp;
                 srv.SetField(0, 0, cadena);
@@ -162,9 +160,7 @@ namespace Privenex.MyMaria.KitSock
             try
             {
                 MyLog.getLog("PrivenexMyMariaKitSock").Debug("INI avisoDeCargaConsulta");
-                KITSOCK32.SrvBuf srv = null;
-
-                srv = getSrvBuf();
+                KITSOCK32.SrvBuf srv = getSrvBuf();
                 srv.Service = "sd_acar";
                 srv.SetField(0, 0, despacho);
                 srv.SetField(0, 1, aduana);
@@ -191,9 +187,7 @@ namespace Privenex.MyMaria.KitSock
             try
             {
                 MyLog.getLog("PrivenexMyMariaKitSock").Debug("INI getCaratula");
-                KITSOCK32.SrvBuf srv = null;
-
-                srv = getSrvBuf();
+                KITSOCK32.SrvBuf srv = getSrvBuf();
                 srv.Service = "sd_acar";
                 srv.SetField(0, 0, despacho);
                 srv.SetField(0, 1, aduana);
@@ -219,9 +213,7 @@ namespace Privenex.MyMaria.KitSock
             try
             {
                 MyLog.getLog("PrivenexMyMariaKitSock").Debug("INI getRetC");
-                KITSOCK32.SrvBuf srv = null;
-
-                srv = getSrvBuf();
+                KITSOCK32.SrvBuf srv = getSrvBuf();
                 srv.Service = "sd_nrec";
                 srv.SetField(0, 0, "DDT");
                 srv.SetField(0, 1, despacho);
@@ -249,9 +241,7 @@ namespace Privenex.MyMaria.KitSock
             try
             {
                 MyLog.getLog("PrivenexMyMariaKitSock").Debug("INI consultaDeBultosSolapaBultos");
-                KITSOCK32.SrvBuf srv = null;
-
-                srv = getSrvBuf();
+                KITSOCK32.SrvBuf srv = getSrvBuf();
                 srv.Service = "sd_lineas";
                 srv.SetField(0, 0, manifiesto);
                 srv.SetField(0, 1, (puerto + documentoTransporte).PadRight(23, ' ') + manifiesto);
@@ -282,9 +272,7 @@ namespace Privenex.MyMaria.KitSock
             try
             {
                 MyLog.getLog("PrivenexMyMariaKitSock").Debug("INI consultaDeBultos");
-                KITSOCK32.SrvBuf srv = null;
-
-                srv = getSrvBuf();
+                KITSOCK32.SrvBuf srv = getSrvBuf();
                 srv.Service = "sd_mani";
                 srv.SetField(0, 0, puerto + documentoTransporte);
                 srv.SetField(0, 1, "");
@@ -341,9 +329,7 @@ namespace Privenex.MyMaria.KitSock
             try
             {
                 MyLog.getLog("PrivenexMyMariaKitSock").Debug("INI consultaDeclaracionesOficializadas");
-                KITSOCK32.SrvBuf srv = null;
-
-                srv = getSrvBuf();
+                KITSOCK32.SrvBuf srv = getSrvBuf();
                 srv.Service = "sd_consddt";
                 srv.SetField(0, 0, fechaDesde);
                 srv.SetField(0, 1, fechaHasta);
@@ -380,9 +366,7 @@ namespace Privenex.MyMaria.KitSock
             try
             {
                 MyLog.getLog("PrivenexMyMariaKitSock").Debug("INI EnviarAvisoDescarga");
-                KITSOCK32.SrvBuf srv = null;
-
-                srv = getSrvBuf();
+                KITSOCK32.SrvBuf srv = getSrvBuf();
                 srv.Service = "sd_avc";
                 srv.SetField(0, 0, aviso.Aduana);
                 srv.SetField(0, 1, aviso.despacho);
@@ -447,9 +431,7 @@ namespace Privenex.MyMaria.KitSock
             try
             {
                 MyLog.getLog("PrivenexMyMariaKitSock").Debug("INI getCancelacionSaldo");
-                KITSOCK32.SrvBuf srv = null;
-
-                srv = getSrvBuf();
+                KITSOCK32.SrvBuf srv = getSrvBuf();
                 srv.Service = "sd_canc";
                 srv.SetField(0, 0, despacho);
                 srv.SetField(0, 1, item.ToString());
@@ -476,9 +458,7 @@ namespace Privenex.MyMaria.KitSock
             try
             {
                 MyLog.getLog("PrivenexMyMariaKitSock").Debug("INI getConsultaGarantias");
-                KITSOCK32.SrvBuf srv = null;
-
-                srv = getSrvBuf();
+                KITSOCK32.SrvBuf srv = getSrvBuf();
                 srv.Service = "sd_consgar";
                 srv.SetField(0, 0, b.FechaDesde);
                 srv.SetField(0, 1, b.FechaHasta);
@@ -509,9 +489,7 @@ namespace Privenex.MyMaria.KitSock
             try
             {
                 MyLog.getLog("PrivenexMyMariaKitSock").Debug("INI getSubCuenta");
-                KITSOCK32.SrvBuf srv = null;
-
-                srv = getSrvBuf();
+                KITSOCK32.SrvBuf srv = getSrvBuf();
                 srv.Service = "sd_ccm";
                 srv.SetField(0, 0, subCuenta.AduanaRegistro);
                 srv.SetField(0, 1, subCuenta.TipoSubcuenta);
@@ -542,9 +520,7 @@ namespace Privenex.MyMaria.KitSock
             try
             {
                 MyLog.getLog("PrivenexMyMariaKitSock").Debug("INI getSubCuenta");
-                KITSOCK32.SrvBuf srv = null;
-
-                srv = getSrvBuf();
+                KITSOCK32.SrvBuf srv = getSrvBuf();
                 srv.Service = "sd_ipr";
                 srv.SetField(0, 0, cuitIE);
                 srv.Call();
@@ -569,9 +545,7 @@ namespace Privenex.MyMaria.KitSock
             try
             {
                 MyLog.getLog("PrivenexMyMariaKitSock").Debug("INI getCancelacionSaldo");
-                KITSOCK32.SrvBuf srv = null;
-
-                srv = getSrvBuf();
+                KITSOCK32.SrvBuf srv = getSrvBuf();
                 srv.Service = "sg_tele2";
                 srv.SetField(0, 0, tabla);
                 srv.Call();

@@ -42,7 +42,6 @@ namespace Privenex.MyMaria.KitSock
 
                 String s0 = url.Replace("+","%2B");
                 Uri uri = new Uri(s+s0);
-                var r=System.Web.HttpUtility.ParseQueryString(uri.Query).Get(0);
 
                 KitRegistroLogin k = new KitRegistroLogin
                 {
