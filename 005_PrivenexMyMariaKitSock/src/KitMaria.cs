@@ -350,16 +350,16 @@ namespace Privenex.MyMaria.KitSock
                 if (respuestaKit.GetField(0, 0) == "OK")
                 {
                     response.setResultado(true, "OK");
-                    var ConsultaAviso1 = new ConsultaAviso();
-                    ConsultaAviso1.CuitImportador = respuestaKit.GetField(2, 0);
-                    ConsultaAviso1.FechaOficializacion = respuestaKit.GetField(2, 1);
-                    ConsultaAviso1.DescripcionImportador = respuestaKit.GetField(2, 2);
-                    ConsultaAviso1.EstadoOperacion = respuestaKit.GetField(2, 3);
-                    ConsultaAviso1.CodigoDeposito = respuestaKit.GetField(2, 4);
-                    ConsultaAviso1.DescripcionDeposito = respuestaKit.GetField(2, 5);
-                    ConsultaAviso1.Codigo = respuestaKit.GetField(2, 6);
-                    ConsultaAviso1.Canal = respuestaKit.GetField(2, 7);
-                    response.ConsultaAvisoDatos = ConsultaAviso1;
+                    var consultaAviso = new ConsultaAviso();
+                    consultaAviso.CuitImportador = respuestaKit.GetField(2, 0);
+                    consultaAviso.FechaOficializacion = respuestaKit.GetField(2, 1);
+                    consultaAviso.DescripcionImportador = respuestaKit.GetField(2, 2);
+                    consultaAviso.EstadoOperacion = respuestaKit.GetField(2, 3);
+                    consultaAviso.CodigoDeposito = respuestaKit.GetField(2, 4);
+                    consultaAviso.DescripcionDeposito = respuestaKit.GetField(2, 5);
+                    consultaAviso.Codigo = respuestaKit.GetField(2, 6);
+                    consultaAviso.Canal = respuestaKit.GetField(2, 7);
+                    response.ConsultaAvisoDatos = consultaAviso;
                     return response;
                 }
                 else
@@ -825,11 +825,11 @@ namespace Privenex.MyMaria.KitSock
                     response.consultaAeroPuertos = new System.Collections.Generic.List<ConsultaCIE>();
                     for (short i = 1; i < lineas; i++)
                     {
-                        var tempPOR = new ConsultaCIE();
+                        var tempCIE = new ConsultaCIE();
                         string[] original1 = respuestaKit.GetField(i, 0).Split(new Char[] { '@' });
-                        tempPOR.CCIE = original1[0];
-                        tempPOR.LCIE = original1[1];
-                        response.consultaAeroPuertos.Add(tempPOR);
+                        tempCIE.CCIE = original1[0];
+                        tempCIE.LCIE = original1[1];
+                        response.consultaAeroPuertos.Add(tempCIE);
                     }
                     return response;
                 }

@@ -453,19 +453,19 @@ namespace Privenex.MyMaria.KitSock
             }
         }
 
-        public KITSOCK32.SrvBuf getConsultaGarantias(BusquedaGarantias b)
+        public KITSOCK32.SrvBuf getConsultaGarantias(BusquedaGarantias busqueda)
         {
             try
             {
                 MyLog.getLog("PrivenexMyMariaKitSock").Debug("INI getConsultaGarantias");
                 KITSOCK32.SrvBuf srv = getSrvBuf();
                 srv.Service = "sd_consgar";
-                srv.SetField(0, 0, b.FechaDesde);
-                srv.SetField(0, 1, b.FechaHasta);
-                srv.SetField(0, 2, b.CuitImpoExpo);
-                srv.SetField(0, 3, b.CuitDespa);
-                srv.SetField(0, 4, b.Disponibilidad);
-                srv.SetField(0, 5, b.Aduana);
+                srv.SetField(0, 0, busqueda.FechaDesde);
+                srv.SetField(0, 1, busqueda.FechaHasta);
+                srv.SetField(0, 2, busqueda.CuitImpoExpo);
+                srv.SetField(0, 3, busqueda.CuitDespa);
+                srv.SetField(0, 4, busqueda.Disponibilidad);
+                srv.SetField(0, 5, busqueda.Aduana);
                 srv.SetField(0, 6, "N");
                 srv.Call();
 

@@ -139,54 +139,54 @@ namespace Privenex.MyMaria.KitSock
             return new Resultado(true, "OK", "OK");
         }
 
-        public static Resultado validarBusquedaGarantia(BusquedaGarantias b)
+        public static Resultado validarBusquedaGarantia(BusquedaGarantias busqueda)
         {
 
-            if (b.Aduana == null)
+            if (busqueda.Aduana == null)
             {
                 return new Resultado(false, "ERROR", "Aduana - Debe ingresar un valor.");
             }
 
-            if (b.Disponibilidad == null)
+            if (busqueda.Disponibilidad == null)
             {
                 return new Resultado(false, "ERROR", "Disponibilidad - Debe ingresar el Valor 'N' o 'S'.");
             }
             else {
-                if (b.Disponibilidad != "S" && b.Disponibilidad !="N")
+                if (busqueda.Disponibilidad != "S" && busqueda.Disponibilidad !="N")
                 {
                     return new Resultado(false, "ERROR", "Disponibilidad - Debe ingresar el Valor 'N' o 'S'.");
                 }
             }
-            if (b.CuitDespa == null)
+            if (busqueda.CuitDespa == null)
             {
                 return new Resultado(false, "ERROR", "Cuit Despachante - Debe ingresar un valor.");
             }
             else
             {
-                if (!validarCuit(b.CuitDespa))
+                if (!validarCuit(busqueda.CuitDespa))
                 {
                     return new Resultado(false, "ERROR", "Cuit Despachante inválido.");
                 }
             }
 
-            if (b.CuitImpoExpo == null)
+            if (busqueda.CuitImpoExpo == null)
             {
                 return new Resultado(false, "ERROR", "Cuit Impor/Expo - Debe ingresar un valor.");
             }
             else
             {
-                if (!validarCuit(b.CuitImpoExpo))
+                if (!validarCuit(busqueda.CuitImpoExpo))
                 {
                     return new Resultado(false, "ERROR", "Cuit Impo/Expo inválido.");
                 }
             }
 
-            if (!validarFormatoFecha(b.FechaDesde)) {
+            if (!validarFormatoFecha(busqueda.FechaDesde)) {
                 return new Resultado(false, "ERROR", "Fecha Desde, el formato correcto es: 'dd/mm/aaaa'.");
             }
 
 
-            if (!validarFormatoFecha(b.FechaHasta))
+            if (!validarFormatoFecha(busqueda.FechaHasta))
             {
                 return new Resultado(false, "ERROR", "Fecha Hasta, el formato correcto es: 'dd/mm/aaaa'.");
             }

@@ -27,7 +27,7 @@ namespace Privenex.MyMaria.KitSock
                 req.ProtocolVersion = HttpVersion.Version11;
                 string content = "";
                 string url = "";
-                string s = "";
+                string origen = "";
                 // Get response
                 using (var response = (HttpWebResponse)req.GetResponse())
                 {
@@ -35,21 +35,21 @@ namespace Privenex.MyMaria.KitSock
                     {
                          content = reader.ReadToEnd();
                         url = response.Headers["location"];
-                        s = response.ResponseUri.GetLeftPart(UriPartial.Authority);
+                        origen = response.ResponseUri.GetLeftPart(UriPartial.Authority);
                         reader.Close();
                     }
                 }
 
-                String s0 = url.Replace("+","%2B");
-                Uri uri = new Uri(s+s0);
+                String urlEscapada = url.Replace("+","%2B");
+                Uri uri = new Uri(origen+urlEscapada);
 
-                KitRegistroLogin k = new KitRegistroLogin
+                KitRegistroLogin kitRegistro = new KitRegistroLogin
                 {
                     Token = System.Web.HttpUtility.ParseQueryString(uri.Query).Get(0),
                     Sign = System.Web.HttpUtility.ParseQueryString(uri.Query).Get(1)
                 };
 
-                return k;
+                return kitRegistro;
 
 
             }
@@ -60,9 +60,9 @@ namespace Privenex.MyMaria.KitSock
             }
             
         }
-        public TokenKit getTokenKit(KitRegistroLogin k)
+        public TokenKit getTokenKit(KitRegistroLogin kitRegistro)
         {
-            String xml = HelperString.fromBase64ToString(k.Token);
+            String xml = HelperString.fromBase64ToString(kitRegistro.Token);
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
             doc.LoadXml(xml);

@@ -25,12 +25,12 @@ namespace Privenex.MyMaria.KitSock
                 {
                     archivo.Add(sr.ReadToEnd());
                 }
-                foreach (string i in archivo)
+                foreach (string texto in archivo)
                 {
                     // Only the last entry of archivo decides columnas. A file ending in '\n' gives
                     // a final line with one empty field. CRLF files keep '\r' at the end of each
                     // line's last field.
-                    columnas = i.Split('\n');
+                    columnas = texto.Split('\n');
                 }
                 for (int i = 0; i < columnas.Length; i++)
                 {
