@@ -25,7 +25,6 @@ namespace Privenex.MyMaria.KitSock
                 req.ContentType = "application/x-www-form-urlencoded";
                 req.KeepAlive = true;
                 req.ProtocolVersion = HttpVersion.Version11;
-                string content = "";
                 string url = "";
                 string origen = "";
                 // Get response
@@ -33,7 +32,7 @@ namespace Privenex.MyMaria.KitSock
                 {
                     using (var reader = new StreamReader(response.GetResponseStream()))
                     {
-                         content = reader.ReadToEnd();
+                         reader.ReadToEnd();
                         url = response.Headers["location"];
                         origen = response.ResponseUri.GetLeftPart(UriPartial.Authority);
                         reader.Close();
