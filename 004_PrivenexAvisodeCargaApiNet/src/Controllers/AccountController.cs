@@ -74,8 +74,6 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
             var solicitud = Request;
             MyLog.getLog().Info("Metodo_ValidRefreshToken:" + model.UserName + ") [UserAgent]:" + solicitud.Headers.UserAgent);
 
-            var principals = TokenManager.GetPrincipal(model.RefreshToken);
-
             SetTokens newTkn;
 
             string usuario = TokenManager.ValidateToken(model.RefreshToken);

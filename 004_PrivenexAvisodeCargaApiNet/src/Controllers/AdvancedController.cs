@@ -59,8 +59,6 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
             {
                 Privenex.Utilidades.General.Entidades.Login.UtilidadesUsuario User = GetUsuarioLogueado();
                 List<ResultadoProcesamientoArchivoDespacho> ListaRespuestas = new List<ResultadoProcesamientoArchivoDespacho>();
-                var httpRequest = HttpContext.Current.Request;
-                int cff = HttpContext.Current.Request.Files.Count;
                 for (int i=0; i< HttpContext.Current.Request.Files.Count; i++)
                 {
                     HttpPostedFile postedFile = HttpContext.Current.Request.Files[i];

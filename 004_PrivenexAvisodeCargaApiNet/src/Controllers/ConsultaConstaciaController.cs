@@ -141,8 +141,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
             string response;
             using (StreamReader streamReader = new StreamReader(httpResponse.GetResponseStream()))
             {
-                var result = streamReader.ReadToEnd();
-                response = result;
+                response = streamReader.ReadToEnd();
             }
 
             List<string> listaRespuesta = response.Split(new[] { "\\r\\n" }, StringSplitOptions.RemoveEmptyEntries)
@@ -163,7 +162,6 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
             var nombre = listaRespuesta.Find((string s) => { return s.Contains("nombre:"); });
             var razonSocial = listaRespuesta.Find((string s) => { return s.Contains("razonSocial:"); });
             var tipoClave = listaRespuesta.Find((string s) => { return s.Contains("tipoClave:"); });
-            var tipoPersona = listaRespuesta.Find((string s) => { return s.Contains("tipoPersona:"); });
             var impuestoIVA = listaRespuesta.Find((string s) => { return s.Equals("idImpuesto: 30"); });
             var impuestoMONOTRIBUTO = listaRespuesta.Find((string s) => { return s.Equals("idImpuesto: 20"); });
             if (impuestoMONOTRIBUTO == null)
@@ -226,13 +224,12 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
             string response;
             using (StreamReader streamReader = new StreamReader(httpResponse.GetResponseStream()))
             {
-                var result = streamReader.ReadToEnd();
-                response = result;
+                response = streamReader.ReadToEnd();
             }
 
             response = response.Replace("\\r\\n", ";");
 
-            var p = ConvertToJSON(response);
+            ConvertToJSON(response);
 
 
             List<string> listaRespuesta = response.Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries)
@@ -253,7 +250,6 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
             var nombre = listaRespuesta.Find((string s) => { return s.Contains("nombre:"); });
             var razonSocial = listaRespuesta.Find((string s) => { return s.Contains("razonSocial:"); });
             var tipoClave = listaRespuesta.Find((string s) => { return s.Contains("tipoClave:"); });
-            var tipoPersona = listaRespuesta.Find((string s) => { return s.Contains("tipoPersona:"); });
             var impuestoIVA = listaRespuesta.Find((string s) => { return s.Equals("idImpuesto: 30"); });
             var impuestoMONOTRIBUTO = listaRespuesta.Find((string s) => { return s.Equals("idImpuesto: 20"); });
             if (impuestoMONOTRIBUTO == null)

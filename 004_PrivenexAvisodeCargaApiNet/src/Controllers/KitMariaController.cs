@@ -425,17 +425,12 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
       {
         if (rta.consultaManifiesto.Count == 0)
         {
-          DateTime fechaActual = DateTime.Now;
-          var fechaRes = fechaActual.ToString("yyyyMMdd");
-
           MyLog.getLog().Info(LUtils.CampoMensajeLog(Request, "Documento de Transporte no disponible." + model.documentoTransporte));
           return Request.CreateResponse(HttpStatusCode.OK, "Documento de Transporte no encontrado o no disponible");
         }
         else
         {
           MyLog.getLog().Info(LUtils.CampoMensajeLog(Request, "Documento de Transporte con Datos.  Cantidad de Manifiestos:" + rta.consultaManifiesto.Count.ToString()));
-
-          bool esCIDOk = false;
 
           foreach (ConsultaManifiesto manif in rta.consultaManifiesto)
           {
@@ -460,7 +455,6 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
               }
               else
               {
-                esCIDOk = true;
                 return Request.CreateResponse(HttpStatusCode.OK, "Manifiesto " + model.manifiesto + " CierreIngreso:" + manif.CierreIngresoDeposito);
               }
 
@@ -524,7 +518,6 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
 
           if (rta.consultaManifiesto.Count == 0)
           {
-            string fechaRes = DateTime.Now.ToString("yyyyMMdd");
             MyLog.getLog().Info(LUtils.CampoMensajeLog(Request, "Documento de Transporte Sin Datos. " + item.DocumentoTransporte));
             MyLog.getLog().Info(LUtils.CampoMensajeLog(Request, "Continuar con Proxima Notificacion"));
           }
@@ -768,8 +761,6 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
     private string ObtenerNroClientePrivenex(HttpRequestMessage rs)
     {
       string Nro = string.Empty;
-      //RUTA
-      var ruta = rs.RequestUri.LocalPath;
 
       //si me llega un null error
       if (rs.Headers.Authorization == null)
@@ -1080,9 +1071,8 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
       }
       tabla = tabla + "</tbody>";
       tabla = tabla + "</table>";
-      var strHtml = tabla;
       var response = new HttpResponseMessage(HttpStatusCode.OK);
-      var content = new StringContent(strHtml, System.Text.Encoding.UTF8, "text/html");
+      var content = new StringContent(tabla, System.Text.Encoding.UTF8, "text/html");
       response.Content = content;
       return response;
     }

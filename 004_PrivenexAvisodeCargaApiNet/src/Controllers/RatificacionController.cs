@@ -216,7 +216,6 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
         private string ObtenerNroClientePrivenex(HttpRequestMessage rs)
         {
             string IdCliente = string.Empty;
-            var AbsoluteUri = rs.RequestUri.LocalPath;
             if (rs.Headers.Authorization == null) { return "-"; }
             string data = rs.Headers.Authorization.Parameter;
             string[] arrayTokenWToken = data.Split(':');
@@ -364,7 +363,6 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
         private string ObtenerNroClientePrivenex2(HttpRequestMessage rs)
         {
             string IdCliente = string.Empty;
-            var AbsoluteUri = rs.RequestUri.LocalPath;
             if (rs.Headers.Authorization == null) { return "-"; }
             string data = rs.Headers.Authorization.Parameter;
             string[] arrayTokenWToken = data.Split(':');
