@@ -177,8 +177,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
             try
             {
                 UtilidadesUsuario User = GetUsuarioLogueado();
-                List<string> CUITsDespachantes = new List<string>();
-                CUITsDespachantes = User.Despachantes.Select(D => D.CUIT).ToList();
+                List<string> CUITsDespachantes = User.Despachantes.Select(D => D.CUIT).ToList();
                 List<DespachoLista> lista = DespachoLogica.ObtenerDespachos(CUITsDespachantes, User).OrderByDescending(D => D.ID).ToList();
                 return this.Request.CreateResponse(HttpStatusCode.OK, lista);
             }
@@ -322,8 +321,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
             try
             {
                 Privenex.Utilidades.General.Entidades.Login.UtilidadesUsuario User = GetUsuarioLogueado();
-                List<string> CUITsDespachantes = new List<string>();
-                CUITsDespachantes = User.Despachantes.Select(D => D.CUIT).ToList();
+                List<string> CUITsDespachantes = User.Despachantes.Select(D => D.CUIT).ToList();
                 List<ConversionLicenciaApi> Conversiones = ConversionLicenciaDA.Seleccionar(CuitDespachantes: CUITsDespachantes)
                     .Select(x => new ConversionLicenciaApi
                     {

@@ -124,10 +124,9 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
         [CustomAuthenticationFilter]
         public HttpResponseMessage getDatos(ParamConsultaConstancia model)
         {
-            string url = "";
             string idpersonaAconsultar = model.idPersona;
             
-            url = "http://padron-interno.example:30080/api/Values?Idpersona=" + Uri.EscapeDataString(idpersonaAconsultar ?? "") + "&CuitCertificado=20000000001&DatosCompletos=1";
+            string url = "http://padron-interno.example:30080/api/Values?Idpersona=" + Uri.EscapeDataString(idpersonaAconsultar ?? "") + "&CuitCertificado=20000000001&DatosCompletos=1";
 
             
             var httpWebRequest = (HttpWebRequest)WebRequest.Create(url);
@@ -207,10 +206,9 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
         [CustomAuthenticationFilter]
         public HttpResponseMessage getDatosADV(ParamConsultaConstancia model)
         {
-            string url = "";
             string idpersonaAconsultar = model.idPersona;
 
-            url = "http://padron-interno.example:30080/api/Values?Idpersona=" + Uri.EscapeDataString(idpersonaAconsultar ?? "") + "&CuitCertificado=20000000001&DatosCompletos=1";
+            string url = "http://padron-interno.example:30080/api/Values?Idpersona=" + Uri.EscapeDataString(idpersonaAconsultar ?? "") + "&CuitCertificado=20000000001&DatosCompletos=1";
 
 
             var httpWebRequest = (HttpWebRequest)WebRequest.Create(url);

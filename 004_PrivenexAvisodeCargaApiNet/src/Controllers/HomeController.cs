@@ -31,11 +31,9 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
                 client.BaseAddress = new System.Uri(WebAPIURL);
 
                 client.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
-                HttpResponseMessage Res;
-
                 //sending api request for generating token 
                 //it requires username and password to generate token 
-                Res = await client.PostAsync("api/Account/ValidLogin", new StringContent(JsonConvert.SerializeObject(new ParamLogin { UserName = "admin", Password = "1234" }), System.Text.Encoding.UTF8, "application/json"));
+                HttpResponseMessage Res = await client.PostAsync("api/Account/ValidLogin", new StringContent(JsonConvert.SerializeObject(new ParamLogin { UserName = "admin", Password = "1234" }), System.Text.Encoding.UTF8, "application/json"));
 
 
 

@@ -740,9 +740,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
 
       AutoLoginV2Api api = new AutoLoginV2Api();
 
-      AutoLoginV2ApiResponse<string> myrta;
-
-        myrta = api.KitMariaRegistro(model.CuitDespa, model.CuitLogin, model.UserId, model.Pass, model.TokenLogin, model.Rol, model.Servicio);
+      AutoLoginV2ApiResponse<string> myrta = api.KitMariaRegistro(model.CuitDespa, model.CuitLogin, model.UserId, model.Pass, model.TokenLogin, model.Rol, model.Servicio);
   
 
       if (myrta.WrappedException != null)
@@ -1029,8 +1027,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
         return Request.CreateResponse("Sin datos de registros ");
       }
 
-      string tabla;
-      tabla = "<table>";
+      string tabla = "<table>";
       tabla = tabla + "<thead>";
       tabla = tabla + "<tr>";
       tabla = tabla + "<th>Cuit Despachante</th>";
