@@ -21,27 +21,27 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
     {
       HttpRequestMessage rq = Request;
       MyLog.getLog().Info("Dummy // [UserAgent]:(" + rq.Headers.UserAgent?.ToString() + ")");
-      KitMaria k = new KitMaria();
+      KitMaria kit = new KitMaria();
       RespuestaCaratula rta;
       try
       {
-        rta = k.getCaratula("22777SIMI001202N", "777", "20000000001");
-        var fff = rta.Caratula.Despacho;
+        rta = kit.getCaratula("22777SIMI001202N", "777", "20000000001");
+        var despacho = rta.Caratula.Despacho;
       }
       catch (Exception ex)
       {
         return Request.CreateResponse(ex.Message);
       }
 
-      RespuestaConsultaTablaPOR rp = k.getTablaPOR("001");
-      var s = "";
-      if (rp.Exito)
+      RespuestaConsultaTablaPOR rtaPuertos = kit.getTablaPOR("001");
+      var puertos = "";
+      if (rtaPuertos.Exito)
       {
-        foreach (ConsultaPOR item in rp.consultaPuertos)
+        foreach (ConsultaPOR item in rtaPuertos.consultaPuertos)
         {
           if (item.LPOR.Contains("JAKARTA"))
           {
-            s = s + "////" + item.CPOR + " " + item.LPOR + " " + item.CPORPAY;
+            puertos = puertos + "////" + item.CPOR + " " + item.LPOR + " " + item.CPORPAY;
           }
         }
       }
@@ -49,7 +49,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
 
       if (rta.Exito)
       {
-        return Request.CreateResponse(System.Net.HttpStatusCode.OK, s);
+        return Request.CreateResponse(System.Net.HttpStatusCode.OK, puertos);
       }
 
       else
@@ -70,9 +70,9 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
       }
       try
       {
-        KitMaria k = new KitMaria();
+        KitMaria kit = new KitMaria();
 
-        RespuestaCaratula rta = k.getCaratula(model.despacho, model.aduana, model.cuitDespachante);
+        RespuestaCaratula rta = kit.getCaratula(model.despacho, model.aduana, model.cuitDespachante);
         if (rta.Exito)
         {
           return Request.CreateResponse(HttpStatusCode.OK, rta);
@@ -95,14 +95,14 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
     [CustomAuthenticationFilter()]
     public HttpResponseMessage getDeclaracionesOficializadas([FromBody()] ParamconsultaDeclaracionesOficializadas model)
     {
-      KitMaria k = new KitMaria();
+      KitMaria kit = new KitMaria();
 
       if (!ModelState.IsValid)
       {
         MyLog.getLog().Info(LUtils.CampoMensajeLog(Request, "Parametros no validos o incompletos"));
         return Request.CreateResponse(HttpStatusCode.BadRequest, ModelState);
       }
-      RespuestaDespachosOficializados rta = k.getDeclaracionesOficializadas(model.FechaDesde, model.FechaHasta, model.cuitDespachante, model.aduana, model.cuitImpoExpo);
+      RespuestaDespachosOficializados rta = kit.getDeclaracionesOficializadas(model.FechaDesde, model.FechaHasta, model.cuitDespachante, model.aduana, model.cuitImpoExpo);
 
       if (rta.Exito)
       {
@@ -127,9 +127,9 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
         MyLog.getLog().Info(LUtils.CampoMensajeLog(Request, "Parametros no validos o incompletos"));
         return Request.CreateResponse(HttpStatusCode.BadRequest, ModelState);
       }
-      KitMaria k = new KitMaria();
+      KitMaria kit = new KitMaria();
 
-      RespuestaDespachoOficializado rta = k.getDeclaracionOficializada(model.despacho, model.aduana, model.cuitDespachante);
+      RespuestaDespachoOficializado rta = kit.getDeclaracionOficializada(model.despacho, model.aduana, model.cuitDespachante);
 
      return Request.CreateResponse(HttpStatusCode.OK, rta);
 
@@ -141,7 +141,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
     [CustomAuthenticationFilter()]
     public HttpResponseMessage getAvisosdeCargaHistorico([FromBody()] ParamGetHistoricoRatificacionDespacho_ model)
     {
-      KitMaria k = new KitMaria();
+      KitMaria kit = new KitMaria();
 
       if (!ModelState.IsValid)
       {
@@ -168,7 +168,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
     [CustomAuthenticationFilter()]
     public HttpResponseMessage getAvisosdeCargaActivos([FromBody()] ParamConsultaAvisosdeCargaActivos model)
     {
-      KitMaria k = new KitMaria();
+      KitMaria kit = new KitMaria();
       if (!ModelState.IsValid)
       {
         MyLog.getLog().Info(LUtils.CampoMensajeLog(Request, "Parametros no validos o incompletos"));
@@ -192,7 +192,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
     [CustomAuthenticationFilter()]
     public HttpResponseMessage getNotificacionCierreIngresoDepositoTodas()
     {
-      KitMaria k = new KitMaria();
+      KitMaria kit = new KitMaria();
 
       MyLog.getLog().Info(LUtils.CampoMensajeLog(Request, "INI getNotificacionCierreIngresoDepositoTodas:"));
 
@@ -215,7 +215,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
     [CustomAuthenticationFilter()]
     public HttpResponseMessage ProcesarAvisosAVencer([FromBody()]ParamConsultaDespachoOficializado model)
     {
-      KitMaria k = new KitMaria();
+      KitMaria kit = new KitMaria();
 
       if (model == null || (model.despacho != "Todos"))
       {
@@ -224,8 +224,8 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
       }
 
       MyLog.getLog().Info(LUtils.CampoMensajeLog(Request, "INI ProcesarAvisosAVencer:"));
-      bool esVersion12 = AvisoDeCargaDA.ObtenerVersion();
-      if (esVersion12 == false)
+      bool accesoBD = AvisoDeCargaDA.ObtenerVersion();
+      if (accesoBD == false)
       {
         MyLog.getLog().Error(LUtils.CampoMensajeLog(Request, "Acceso a Base de Datos Incorrecto"));
         return Request.CreateResponse(HttpStatusCode.InternalServerError, "Acceso a Base de Datos Incorrecto o no Accesible");
@@ -242,7 +242,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
         MyLog.getLog().Info(LUtils.CampoMensajeLog(Request, "Cantidad de Avisos a Procesar " + lstAvisosProximosAVencer.Count.ToString()));
         foreach (AvisodeCargaPendiente item in lstAvisosProximosAVencer)
         {
-          RespuestaConsultaAviso respuestaConsultaAviso = k.avisoDeCargaConsulta(item.despacho, item.Aduana);
+          RespuestaConsultaAviso respuestaConsultaAviso = kit.avisoDeCargaConsulta(item.despacho, item.Aduana);
 
           if (respuestaConsultaAviso.CodError == "ERROR")
           {
@@ -297,7 +297,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
             RespuestaAvisoDeCarga respuestaAvisoDeCarga;
             try
             {
-              respuestaAvisoDeCarga = k.avisoDeCargaEnviar(consultaAvisoDatos, avisoDatos);
+              respuestaAvisoDeCarga = kit.avisoDeCargaEnviar(consultaAvisoDatos, avisoDatos);
             }
 
             catch (Exception ex)
@@ -314,7 +314,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
               try
               {
                 MyLog.getLog().Info("Consultar Datos de Aviso de carga No exitoso  ");
-                RespuestaDespachoOficializado despacho_ = k.getDeclaracionOficializada(item.despacho, item.Aduana, item.CuitDespachante);
+                RespuestaDespachoOficializado despacho_ = kit.getDeclaracionOficializada(item.despacho, item.Aduana, item.CuitDespachante);
                 var json_ = JsonConvert.SerializeObject(despacho_);
                 MyLog.getLog().Error(LUtils.CampoMensajeLog(Request, json_));
                 AvisoDeCargaDA.InsertarAvisoDeCargaNoExitoso(avisoDatos, despacho_, respuestaAvisoDeCarga.Msg, "Automatico");
@@ -349,7 +349,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
     [CustomAuthenticationFilter()]
     public HttpResponseMessage getConsultaManifiesto([FromBody()] ParamgetConsultaManifiesto model)
     {
-      KitMaria k = new KitMaria();
+      KitMaria kit = new KitMaria();
       if (!ModelState.IsValid)
       {
         MyLog.getLog().Info(LUtils.CampoMensajeLog(Request, "Parametros no validos o incompletos"));
@@ -358,7 +358,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
       
       MyLog.getLog().Info(LUtils.CampoMensajeLog(Request, "Parametros Consultados: Puerto:" + model.puerto + " DocumentoTransporte:" + model.documentoTransporte +" Aduana:"+ model.aduana));
 
-      RespuestaConsultaManifiestos rta = k.getConsultaManifiesto(model.puerto, model.documentoTransporte, model.aduana);
+      RespuestaConsultaManifiestos rta = kit.getConsultaManifiesto(model.puerto, model.documentoTransporte, model.aduana);
 
       if (rta.Exito)
       {
@@ -381,7 +381,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
     [CustomAuthenticationFilter()]
     public HttpResponseMessage DelNotificacionCierreIngresoDeposito([FromBody()] ParamDelNoficacionCierreIngresoDeposito model)
     {
-      KitMaria k = new KitMaria();
+      KitMaria kit = new KitMaria();
       if (!ModelState.IsValid)
       {
         MyLog.getLog().Info(LUtils.CampoMensajeLog(Request, "Parametros no validos o incompletos"));
@@ -410,7 +410,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
     [CustomAuthenticationFilter()]
     public HttpResponseMessage setNotificacionCierreIngresoDeposito([FromBody()] ParamSetNoficacionCierreIngresoDeposito model)
     {
-      KitMaria k = new KitMaria();
+      KitMaria kit = new KitMaria();
       if (!ModelState.IsValid)
       {
         MyLog.getLog().Info(LUtils.CampoMensajeLog(Request, "Parametros no validos o incompletos"));
@@ -419,7 +419,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
 
       MyLog.getLog().Info(LUtils.CampoMensajeLog(Request, "setNotificacionCierreIngresoDeposito // Parametros Consultados: Puerto:" + model.puerto + " DocumentoTransporte:" + model.documentoTransporte + " Aduana:" + model.aduana));
 
-      RespuestaConsultaManifiestos rta = k.getConsultaManifiesto(model.puerto, model.documentoTransporte, model.aduana);
+      RespuestaConsultaManifiestos rta = kit.getConsultaManifiesto(model.puerto, model.documentoTransporte, model.aduana);
 
       if (rta.Exito == true)
       {
@@ -440,9 +440,9 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
               if (manif.CierreIngresoDeposito != "S")
               {
                 string errorMessage = string.Empty;
-                bool r2ta = ConsultaManifiestoDA.InsertarNotificacionCierreIngresoDeposito(manif, model.email, model.cuitDespachante, out errorMessage);
+                bool insertada = ConsultaManifiestoDA.InsertarNotificacionCierreIngresoDeposito(manif, model.email, model.cuitDespachante, out errorMessage);
 
-                if (r2ta)
+                if (insertada)
                 {
 
                   return Request.CreateResponse(HttpStatusCode.OK, "Ingreso de Notificacion Correcta");
@@ -484,7 +484,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
     [CustomAuthenticationFilter()]
     public HttpResponseMessage ProcesarNotificacionesCierreIngresoDeposito([FromBody()]ParamConsultaDespachoOficializado model)
     {
-      KitMaria k = new KitMaria();
+      KitMaria kit = new KitMaria();
 
       if (model == null || (model.despacho != "Todos"))
       {
@@ -493,8 +493,8 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
       }
 
       MyLog.getLog().Info(LUtils.CampoMensajeLog(Request, "INI ProcesarNotificacionesCierreIngresoDeposito:"));
-      bool esVersion12 = AvisoDeCargaDA.ObtenerVersion();
-      if (esVersion12 == false)
+      bool accesoBD = AvisoDeCargaDA.ObtenerVersion();
+      if (accesoBD == false)
       {
         MyLog.getLog().Error(LUtils.CampoMensajeLog(Request, "Acceso a Base de Datos Incorrecto"));
         return Request.CreateResponse(HttpStatusCode.InternalServerError, "Acceso a Base de Datos Incorrecto o no Accesible");
@@ -514,7 +514,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
 
         foreach (NotificacionesCierreIngresoDepositoPendiente item in lstNotificacionesCID)
         {
-          rta = k.getConsultaManifiesto(item.Puerto, item.DocumentoTransporte, item.Aduana);
+          rta = kit.getConsultaManifiesto(item.Puerto, item.DocumentoTransporte, item.Aduana);
 
           if (rta.consultaManifiesto.Count == 0)
           {
@@ -557,7 +557,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
     [CustomAuthenticationFilter()]
     public HttpResponseMessage getConsultaDeBultos([FromBody()] ParamgetConsultaDeBultos model)
     {
-      KitMaria k = new KitMaria();
+      KitMaria kit = new KitMaria();
 
 
       if (!ModelState.IsValid)
@@ -569,7 +569,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
       String versionKit = KitMaria.Version();
       MyLog.getLog().Info(LUtils.CampoMensajeLog(Request, "Version KitMaria:" + versionKit));
 
-      RespuestaConsultaBultos rta = k.getConsultaDeBultos(model.manifiesto , model.puerto , model.documentoTransporte, model.aduana);
+      RespuestaConsultaBultos rta = kit.getConsultaDeBultos(model.manifiesto , model.puerto , model.documentoTransporte, model.aduana);
 
       if (rta.Exito)
       {
@@ -613,12 +613,12 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
         Observacion = model.Observacion,
         Telefono = model.Telefono
       };
-      KitMaria k = new KitMaria();
+      KitMaria kit = new KitMaria();
       String versionKit = KitMaria.Version();
       MyLog.getLog().Info(LUtils.CampoMensajeLog(Request, "Version KitMaria:" + versionKit));
 
 
-      RespuestaConsultaAviso respuestaConsultaAviso = k.avisoDeCargaConsulta(model.despacho, model.Aduana);
+      RespuestaConsultaAviso respuestaConsultaAviso = kit.avisoDeCargaConsulta(model.despacho, model.Aduana);
 
       //pregunto si la aduana es diferente de la 777
 
@@ -629,7 +629,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
         var bodyCuit = model.CuitDespachante;
         var headerCuit = ConfigurationManager.AppSettings["CuitConexion"];
         var headerPass = ConfigurationManager.AppSettings["PassWordConexion"];
-        RespuestaKitSock LogInRta = k.loginMaria(headerCuit, headerPass, bodyCuit, bodyAduana);
+        RespuestaKitSock LogInRta = kit.loginMaria(headerCuit, headerPass, bodyCuit, bodyAduana);
         MyLog.getLog().Info(LUtils.CampoMensajeLog(Request, "respuestaKitSock:  Estado:" + LogInRta.Estado.ToString() + "  // Msg: " + LogInRta.Msg));
       }
 
@@ -642,8 +642,8 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
       MyLog.getLog().Info(LUtils.CampoMensajeLog(Request, "respuestaConsultaAviso.Exito == False  Error Nro:" + respuestaConsultaAviso.CodError + "Mensaje:1 " + respuestaConsultaAviso.Msg));
 
 
-      bool esVersion12 = AvisoDeCargaDA.ObtenerVersion();
-      if (esVersion12 == false)
+      bool accesoBD = AvisoDeCargaDA.ObtenerVersion();
+      if (accesoBD == false)
       {
         return Request.CreateResponse(HttpStatusCode.InternalServerError, "Acceso a Base de Datos Incorrecto o no Accesible");
 
@@ -651,7 +651,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
 
       var consultaAvisoDatos = respuestaConsultaAviso.ConsultaAvisoDatos;
 
-      RespuestaAvisoDeCarga respuestaAvisoDeCarga = k.avisoDeCargaEnviar(consultaAvisoDatos, avisoDatos);
+      RespuestaAvisoDeCarga respuestaAvisoDeCarga = kit.avisoDeCargaEnviar(consultaAvisoDatos, avisoDatos);
 
       if (respuestaAvisoDeCarga.Exito == false)
       {
@@ -661,7 +661,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
         MyLog.getLog().Error(LUtils.CampoMensajeLog(Request, json));
         try
         {
-          RespuestaDespachoOficializado despacho  = k.getDeclaracionOficializada(model.despacho, model.Aduana, model.CuitDespachante);
+          RespuestaDespachoOficializado despacho  = kit.getDeclaracionOficializada(model.despacho, model.Aduana, model.CuitDespachante);
           AvisoDeCargaDA.InsertarAvisoDeCargaNoExitoso(avisoDatos, despacho, respuestaAvisoDeCarga.Msg, "Manual");
 
         }
@@ -690,9 +690,9 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
         MyLog.getLog().Info(LUtils.CampoMensajeLog(Request, "Parametros no validos o incompletos"));
         return Request.CreateResponse(HttpStatusCode.BadRequest, ModelState);
       }
-      KitMaria k = new KitMaria();
+      KitMaria kit = new KitMaria();
 
-      RespuestaConsultaAviso rta = k.avisoDeCargaConsulta(model.despacho, model.aduana);
+      RespuestaConsultaAviso rta = kit.avisoDeCargaConsulta(model.despacho, model.aduana);
 
       return Request.CreateResponse(HttpStatusCode.OK, rta);
     }
@@ -767,8 +767,8 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
 
       }
 
-      var ser2 = rs.Headers.Authorization.Parameter;
-      string[] words = ser2.Split(':');
+      var parametro = rs.Headers.Authorization.Parameter;
+      string[] words = parametro.Split(':');
       var token = words[0];
 
       Nro = TokenManager.GetNroClientePrivenex(token);
@@ -832,7 +832,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
         return Request.CreateResponse(HttpStatusCode.BadRequest, ModelState);
       }
 
-      KitMaria ma = new KitMaria();
+      KitMaria kit = new KitMaria();
 
       String versionKit = KitMaria.Version();
       MyLog.getLog().Info(LUtils.CampoMensajeLog(Request, "Version KitMaria:" + versionKit));
@@ -841,7 +841,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
       var headerCuit = ConfigurationManager.AppSettings["CuitConexion"];
       var headerPass = ConfigurationManager.AppSettings["PassWordConexion"];
 
-      RespuestaKitSock LogInRta = ma.loginMaria(headerCuit, headerPass, model.cuitDespa, model.aduana);
+      RespuestaKitSock LogInRta = kit.loginMaria(headerCuit, headerPass, model.cuitDespa, model.aduana);
 
    
       if (!LogInRta.Estado)
@@ -922,7 +922,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
         MyLog.getLog().Info(LUtils.CampoMensajeLog(Request, "Parametros no validos o incompletos"));
         return Request.CreateResponse(HttpStatusCode.BadRequest, ModelState);
       }
-      KitMaria k = new KitMaria();
+      KitMaria kit = new KitMaria();
       SubCuentaDatos subCuentaDatos = new SubCuentaDatos
       {
         AduanaRegistro = model.AduanaRegistro,
@@ -938,7 +938,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
       RespuestaSubCuenta rta = new RespuestaSubCuenta();
       try
       {
-        rta = k.getSubCuentasMaria(model.AduanaConexion, subCuentaDatos);
+        rta = kit.getSubCuentasMaria(model.AduanaConexion, subCuentaDatos);
       }
       catch (Exception ex)
       {
@@ -971,7 +971,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
         return Request.CreateResponse(HttpStatusCode.BadRequest, ModelState);
        
       }
-      KitMaria k_ = new KitMaria();
+      KitMaria kit = new KitMaria();
 
       BusquedaGarantias valoresExpuestos = new BusquedaGarantias();
 
@@ -983,7 +983,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
       valoresExpuestos.CuitDespa = model.cuitDespachante;
       valoresExpuestos.CuitImpoExpo = model.cuitImpoExpo;
 
-      RespuestaConsultaGarantias rta = k_.getConsultaGarantias(valoresExpuestos);
+      RespuestaConsultaGarantias rta = kit.getConsultaGarantias(valoresExpuestos);
 
       if (rta.Exito)
       {
@@ -1095,8 +1095,8 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
         NroSubitem = model.NroSubitem
       };
 
-      KitMaria k = new KitMaria();
-      RespuestaCancelacion rta = k.getCancelacionSaldos(consulta);
+      KitMaria kit = new KitMaria();
+      RespuestaCancelacion rta = kit.getCancelacionSaldos(consulta);
 
       if (rta.Exito == false)
       {
