@@ -135,8 +135,8 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
                           null, null, null, null, null);
             if (infoUsuario != null)
             {
-                var j = JsonConvert.SerializeObject(infoUsuario);
-                MyLog.getLog().Info(j);
+                var json = JsonConvert.SerializeObject(infoUsuario);
+                MyLog.getLog().Info(json);
 
                 return Request.CreateResponse(HttpStatusCode.OK, infoUsuario);
 

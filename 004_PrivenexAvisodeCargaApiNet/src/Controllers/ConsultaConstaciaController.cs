@@ -29,18 +29,18 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
             MyLog.getLog().Info("Dummy // [UserAgent]:(" + req.Headers.UserAgent + ")");
 
 
-            KitMaria kt = new KitMaria();
+            KitMaria kit = new KitMaria();
 
-            RespuestaCaratula ll = kt.getCaratula("22777SIMI001202N", "777", "20000000002");
-            string cc = ll.Caratula.Despacho;
+            RespuestaCaratula rtaCaratula = kit.getCaratula("22777SIMI001202N", "777", "20000000002");
+            string despacho = rtaCaratula.Caratula.Despacho;
 
-            if (ll.Exito)
+            if (rtaCaratula.Exito)
             {
-                return Request.CreateResponse<RespuestaCaratula>(HttpStatusCode.OK, ll);
+                return Request.CreateResponse<RespuestaCaratula>(HttpStatusCode.OK, rtaCaratula);
             }
             else
             {
-                return Request.CreateResponse<string>(HttpStatusCode.OK, "Exitoso Login" + ll.Msg);
+                return Request.CreateResponse<string>(HttpStatusCode.OK, "Exitoso Login" + rtaCaratula.Msg);
             }
 
         }
@@ -51,10 +51,10 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
         {
             string resultado = string.Empty;
             string uri = rs.RequestUri.LocalPath;
-            string aut = rs.Headers.Authorization.Parameter;
-            string[] ausExt = aut.Split(':');
-            string idusr = ausExt[1];
-            resultado = uri + " - [" + idusr + "] - " + Detalle;
+            string parametro = rs.Headers.Authorization.Parameter;
+            string[] partes = parametro.Split(':');
+            string usuario = partes[1];
+            resultado = uri + " - [" + usuario + "] - " + Detalle;
 
             return resultado;
         }
@@ -104,19 +104,19 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
             }
 
 
-            long intcuit = 0;
-            if (! long.TryParse(model.CuitConsulta ,out intcuit)){
-                intcuit = 0;
+            long cuit = 0;
+            if (! long.TryParse(model.CuitConsulta ,out cuit)){
+                cuit = 0;
             }
 
-            List<AfipScrapComprobante> RCCmp = ConsultaConstanciaDA.ObtenerInformacionSVMC(intcuit);
-            if (RCCmp == null)
+            List<AfipScrapComprobante> comprobantes = ConsultaConstanciaDA.ObtenerInformacionSVMC(cuit);
+            if (comprobantes == null)
             {
                 MyLog.getLog().Info(LUtils.CampoMensajeLog(Request, "Sin registros "));
                 return Request.CreateResponse(HttpStatusCode.OK, "Sin datos de registros ");
             }
             
-            return Request.CreateResponse(HttpStatusCode.OK, RCCmp);
+            return Request.CreateResponse(HttpStatusCode.OK, comprobantes);
         }
 
         [System.Web.Http.HttpPost]

@@ -317,10 +317,10 @@ body.AppendLine("</html>");
                     mailMessage.Subject = correo.Asunto;
                     mailMessage.IsBodyHtml = true;
 
-                    string connectionString2 = ConfigurationManager.AppSettings["CadenaConeccion"];
-                    string query2 = "[sp_AvisosdeRecientementeRealizados_HTML]";
+                    string connectionString = ConfigurationManager.AppSettings["CadenaConeccion"];
+                    string query = "[sp_AvisosdeRecientementeRealizados_HTML]";
 
-                    string body2 = @"
+                    string body = @"
             <!DOCTYPE html>
             <html>
             <head>
@@ -330,7 +330,7 @@ body.AppendLine("</html>");
                 </style>
             </head>
             <body>
-                " + (GenerateHTMLTableFromSQL(connectionString2, query2, "Resumen de Avisos realizados")) + @"
+                " + (GenerateHTMLTableFromSQL(connectionString, query, "Resumen de Avisos realizados")) + @"
         
           <div class=""disclaimer"">
             El contenido del presente mensaje y los documentos que contiene son confidenciales.El presente mensaje es exclusivo para el destinatario. No responda a este mensaje ya que el remitente es una casilla automática.Si usted lo ha recibido por error, por favor infórmelo a Compañía Demo S.A. vía e - mail y elimínelo de su sistema.No debe divulgar el presente mensaje ni su contenido, ni revelárselo a terceros.</ p >
@@ -338,7 +338,7 @@ body.AppendLine("</html>");
           </ body >
           </ html > ";
 
-                    mailMessage.Body = body2;
+                    mailMessage.Body = body;
 
                     using (smtpClient) using (mailMessage) smtpClient.Send(mailMessage);
 
@@ -357,36 +357,36 @@ body.AppendLine("</html>");
                 try
                 {
                     string hostSMTP = ConfigurationManager.AppSettings["hostSMTP"];
-                    int portSTMP = Convert.ToInt32(ConfigurationManager.AppSettings["portSMTP"]);
-                    string usuarioSTMP = ConfigurationManager.AppSettings["usuarioSMTP"];
-                    string passwordSTMP = ConfigurationManager.AppSettings["passwordSMTP"];
-                    string emailfromSTMP = ConfigurationManager.AppSettings["emailFromSMTP"];
+                    int portSMTP = Convert.ToInt32(ConfigurationManager.AppSettings["portSMTP"]);
+                    string usuarioSMTP = ConfigurationManager.AppSettings["usuarioSMTP"];
+                    string passwordSMTP = ConfigurationManager.AppSettings["passwordSMTP"];
+                    string emailfromSMTP = ConfigurationManager.AppSettings["emailFromSMTP"];
 
 
                     var smtpClient = new System.Net.Mail.SmtpClient(hostSMTP)
                     {
-                        Port = (portSTMP), // Puerto SMTP según tu proveedor de correo
+                        Port = (portSMTP), // Puerto SMTP según tu proveedor de correo
                         UseDefaultCredentials = false,
-                        Credentials = new System.Net.NetworkCredential(usuarioSTMP, passwordSTMP),
+                        Credentials = new System.Net.NetworkCredential(usuarioSMTP, passwordSMTP),
                         EnableSsl = true,
                     };
 
                     var mailMessage = new System.Net.Mail.MailMessage();
 
-                    mailMessage.From = new System.Net.Mail.MailAddress(emailfromSTMP);
+                    mailMessage.From = new System.Net.Mail.MailAddress(emailfromSMTP);
                     mailMessage.To.Add(DireccionEmailDestinatario);
                     mailMessage.Subject = Asunto;
                     mailMessage.IsBodyHtml = true;
 
-                    string connectionString2 = ConfigurationManager.AppSettings["CadenaConeccion"];
-                    string query2 = "EXEC [sp_NotificacionDepositoSCM_HTML] @NumeroDeposito, @Generadorid";
-                    SqlParameter[] parametros2 = new SqlParameter[]
+                    string connectionString = ConfigurationManager.AppSettings["CadenaConeccion"];
+                    string query = "EXEC [sp_NotificacionDepositoSCM_HTML] @NumeroDeposito, @Generadorid";
+                    SqlParameter[] parametros = new SqlParameter[]
                     {
                         new SqlParameter("@NumeroDeposito", NumeroDeposito ?? string.Empty),
                         new SqlParameter("@Generadorid", Generadorid.ToString())
                     };
 
-                    string body2 = @"
+                    string body = @"
             <!DOCTYPE html>
             <html>
             <head>
@@ -396,7 +396,7 @@ body.AppendLine("</html>");
                 </style>
             </head>
             <body>
-                " + (GenerarTablaHTMLDesdeSql(connectionString2, query2, "Datos del Depósito", parametros2)) + @"
+                " + (GenerarTablaHTMLDesdeSql(connectionString, query, "Datos del Depósito", parametros)) + @"
         
           <div class=""disclaimer"">
             El contenido del presente mensaje y los documentos que contiene son confidenciales.El presente mensaje es exclusivo para el destinatario. No responda a este mensaje ya que el remitente es una casilla automática.Si usted lo ha recibido por error, por favor infórmelo a Compañía Demo S.A. vía e - mail y elimínelo de su sistema.No debe divulgar el presente mensaje ni su contenido, ni revelárselo a terceros.</ p >
@@ -404,8 +404,8 @@ body.AppendLine("</html>");
           </ body >
           </ html > ";
 
-                    MyLog.getLog().Info("Email de Notificacion SCM : " + DireccionEmailDestinatario + " NumeroDeposito:" + NumeroDeposito + "/" + body2 + "");
-                    mailMessage.Body = body2;
+                    MyLog.getLog().Info("Email de Notificacion SCM : " + DireccionEmailDestinatario + " NumeroDeposito:" + NumeroDeposito + "/" + body + "");
+                    mailMessage.Body = body;
 
                     using (smtpClient) using (mailMessage) smtpClient.Send(mailMessage);
                     MyLog.getLog().Info("Envio OK: " + DireccionEmailDestinatario + " NumeroDeposito:" + NumeroDeposito + "");
@@ -427,37 +427,37 @@ body.AppendLine("</html>");
                 try
                 {
                     string hostSMTP = ConfigurationManager.AppSettings["hostSMTP"];
-                    int portSTMP = Convert.ToInt32(ConfigurationManager.AppSettings["portSMTP"]);
-                    string usuarioSTMP = ConfigurationManager.AppSettings["usuarioSMTP"];
-                    string passwordSTMP = ConfigurationManager.AppSettings["passwordSMTP"];
-                    string emailfromSTMP = ConfigurationManager.AppSettings["emailFromSMTP"];
+                    int portSMTP = Convert.ToInt32(ConfigurationManager.AppSettings["portSMTP"]);
+                    string usuarioSMTP = ConfigurationManager.AppSettings["usuarioSMTP"];
+                    string passwordSMTP = ConfigurationManager.AppSettings["passwordSMTP"];
+                    string emailfromSMTP = ConfigurationManager.AppSettings["emailFromSMTP"];
 
 
                     var smtpClient = new System.Net.Mail.SmtpClient(hostSMTP)
                     {
-                        Port = (portSTMP), // Puerto SMTP según tu proveedor de correo
+                        Port = (portSMTP), // Puerto SMTP según tu proveedor de correo
                         UseDefaultCredentials = false,
-                        Credentials = new System.Net.NetworkCredential(usuarioSTMP, passwordSTMP),
+                        Credentials = new System.Net.NetworkCredential(usuarioSMTP, passwordSMTP),
                         EnableSsl = true,
                     };
 
                     var mailMessage = new System.Net.Mail.MailMessage();
 
-                    mailMessage.From = new System.Net.Mail.MailAddress(emailfromSTMP);
+                    mailMessage.From = new System.Net.Mail.MailAddress(emailfromSMTP);
                     mailMessage.To.Add(DireccionEmailDestinatario);
                     mailMessage.Subject = Asunto;
                     mailMessage.IsBodyHtml = true;
 
-                    string connectionString2 = ConfigurationManager.AppSettings["CadenaConeccion"];
-                    string query2 = "EXEC [sp_NotificacionCierreIngresoDeposito_HTML] @DocumentoTransporte, @Aduana, @Manifiesto";
-                    SqlParameter[] parametros2 = new SqlParameter[]
+                    string connectionString = ConfigurationManager.AppSettings["CadenaConeccion"];
+                    string query = "EXEC [sp_NotificacionCierreIngresoDeposito_HTML] @DocumentoTransporte, @Aduana, @Manifiesto";
+                    SqlParameter[] parametros = new SqlParameter[]
                     {
                         new SqlParameter("@DocumentoTransporte", DocumentoTransporte ?? string.Empty),
                         new SqlParameter("@Aduana", Aduana ?? string.Empty),
                         new SqlParameter("@Manifiesto", Manifiesto ?? string.Empty)
                     };
 
-                    string body2 = @"
+                    string body = @"
             <!DOCTYPE html>
             <html>
             <head>
@@ -467,7 +467,7 @@ body.AppendLine("</html>");
                 </style>
             </head>
             <body>
-                " + (GenerarTablaHTMLDesdeSql(connectionString2, query2, "Notificaciones de Cierre de Ingreso a Deposito ( S )", parametros2)) + @"
+                " + (GenerarTablaHTMLDesdeSql(connectionString, query, "Notificaciones de Cierre de Ingreso a Deposito ( S )", parametros)) + @"
         
           <div class=""disclaimer"">
             El contenido del presente mensaje y los documentos que contiene son confidenciales.El presente mensaje es exclusivo para el destinatario. No responda a este mensaje ya que el remitente es una casilla automática.Si usted lo ha recibido por error, por favor infórmelo a Compañía Demo S.A. vía e - mail y elimínelo de su sistema.No debe divulgar el presente mensaje ni su contenido, ni revelárselo a terceros.</ p >
@@ -475,8 +475,8 @@ body.AppendLine("</html>");
           </ body >
           </ html > ";
 
-                    MyLog.getLog().Info("Email de Notificacion: " + DireccionEmailDestinatario + " Manifiesto:" + Manifiesto + "/"+body2+ "");
-                    mailMessage.Body = body2;
+                    MyLog.getLog().Info("Email de Notificacion: " + DireccionEmailDestinatario + " Manifiesto:" + Manifiesto + "/"+body+ "");
+                    mailMessage.Body = body;
 
                     using (smtpClient) using (mailMessage) smtpClient.Send(mailMessage);
                     MyLog.getLog().Info("Envio OK: " + DireccionEmailDestinatario + " Manifiesto:" + Manifiesto + "");

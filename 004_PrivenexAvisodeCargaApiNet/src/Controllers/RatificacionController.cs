@@ -28,7 +28,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
         [CustomAuthenticationFilter]
         public HttpResponseMessage getRatificacionesDespachosHistoricosPorFecha([FromBody] ParamGetHistoricoRatificacionDespachosPorFecha model)
         {
-            KitMaria objK = new KitMaria();
+            KitMaria kit = new KitMaria();
             if (!ModelState.IsValid)
             {
                 Log.MyLog.getLog().Info($"{CampoMensajeLog(Request, $"Parametros no validos o incompletos")}");
@@ -225,13 +225,13 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
         }
         private string CampoMensajeLog(HttpRequestMessage rs, string Detalle)
         {
-            string IdCliente = string.Empty;
+            string mensaje = string.Empty;
             var AbsoluteUri = rs.RequestUri.LocalPath;
             string data = rs.Headers.Authorization.Parameter;
             string[] arrayTokenWToken = data.Split(':');
-            string tokenW = arrayTokenWToken[1];
-            IdCliente = AbsoluteUri + " - [" + tokenW + "] - " + Detalle;
-            return IdCliente;
+            string usuario = arrayTokenWToken[1];
+            mensaje = AbsoluteUri + " - [" + usuario + "] - " + Detalle;
+            return mensaje;
         }
 
 
@@ -240,7 +240,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
         [CustomAuthenticationFilter]
         public HttpResponseMessage getRatificacionDespachoHistorico([FromBody] ParamGetHistoricoRatificacionDespacho model)
         {
-            KitMaria objK = new KitMaria();
+            KitMaria kit = new KitMaria();
 
             if (!ModelState.IsValid)
             {

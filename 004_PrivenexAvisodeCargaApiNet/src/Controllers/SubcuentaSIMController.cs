@@ -47,19 +47,19 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
                 MyLog.getLog().Info(LUtils.CampoMensajeLog(this.Request, "Consulta Sub Cuenta de CuitDespachante:" + item.CuitDespachante));
                 MyLog.getLog().Info(LUtils.CampoMensajeLog(this.Request, "  Consulta Sub Cuenta de CuitImportador:" + item.CuitImportador));
 
-                var amd = DateTime.Now.AddDays(-10).ToString("dd/MM/yyyy");
-                var amaD = DateTime.Now.ToString("dd/MM/yyyy");
+                var fechaDesde = DateTime.Now.AddDays(-10).ToString("dd/MM/yyyy");
+                var fechaHasta = DateTime.Now.ToString("dd/MM/yyyy");
 
                 KitMaria kitMaria = new KitMaria();
 
-                SubCuentaDatos sc = new SubCuentaDatos()
+                SubCuentaDatos subCuentaDatos = new SubCuentaDatos()
                 {
                     AduanaRegistro = item.AduanaRegistro,
                     CuitDespachante = item.CuitDespachante,
                     CuitImportador = item.CuitImportador,
                     DepConSaldoPendiente = item.DepConSaldoPendiente,
-                    FechaDesde = amd,
-                    FechaHasta = amaD,
+                    FechaDesde = fechaDesde,
+                    FechaHasta = fechaHasta,
                     TipoSubcuenta = item.TipoSubcuenta
                 };
 
@@ -67,7 +67,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
 
                 try
                 {
-                    rsp = kitMaria.getSubCuentasMaria(item.AduanaConexion, sc);
+                    rsp = kitMaria.getSubCuentasMaria(item.AduanaConexion, subCuentaDatos);
 
                 }
                 catch (Exception ex)
@@ -121,7 +121,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
 
             KitMaria kitMaria = new KitMaria();
 
-            SubCuentaDatos sc = new SubCuentaDatos()
+            SubCuentaDatos subCuentaDatos = new SubCuentaDatos()
             {
                 AduanaRegistro = model.AduanaRegistro,
                 CuitDespachante = model.CuitDespachante,
@@ -136,7 +136,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
 
             try
             {
-                rsp = kitMaria.getSubCuentasMaria(model.AduanaConexion, sc);
+                rsp = kitMaria.getSubCuentasMaria(model.AduanaConexion, subCuentaDatos);
 
             }
             catch (Exception ex)
@@ -147,7 +147,7 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
             if (!rsp.Exito)
             {
                 MyLog.getLog().Error(LUtils.CampoMensajeLog(this.Request, "avisoDeCargaEnviar.Exito == False   Error Nro:" + rsp.CodError + "Mensaje:1 " + rsp.Msg));
-                var jsonSolicitud = JsonConvert.SerializeObject(sc);
+                var jsonSolicitud = JsonConvert.SerializeObject(subCuentaDatos);
                 MyLog.getLog().Error(LUtils.CampoMensajeLog(this.Request, jsonSolicitud));
                 return Request.CreateResponse<String>(HttpStatusCode.InternalServerError, rsp.CodError + rsp.Msg);
             }
