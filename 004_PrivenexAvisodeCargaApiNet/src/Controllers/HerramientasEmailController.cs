@@ -94,7 +94,7 @@ body.AppendLine("    font-style: italic;");
 body.AppendLine("  }");
 
 string htmlBody = body.ToString();
-            return (htmlBody);
+            return htmlBody;
         }
 
 
@@ -129,7 +129,7 @@ body.AppendLine("</table>");
 body.AppendLine("</div>");
 
             string htmlBody = body.ToString();
-            return (htmlBody);
+            return htmlBody;
         }
 
 
@@ -156,7 +156,7 @@ body.AppendLine("</body>");
 body.AppendLine("</html>");
            
             string htmlBody = body.ToString();
-            return (htmlBody);
+            return htmlBody;
 
         }
 
@@ -200,7 +200,7 @@ body.AppendLine("</html>");
 
            
             string htmlBody = body.ToString();
-            return (htmlBody);
+            return htmlBody;
 
         }
 
@@ -209,7 +209,7 @@ body.AppendLine("</html>");
             var body = new StringBuilder();
             body.AppendLine("Algo");
             string htmlBody = body.ToString();
-            return (htmlBody);
+            return htmlBody;
 
         }
 
@@ -365,7 +365,7 @@ body.AppendLine("</html>");
 
                     var smtpClient = new System.Net.Mail.SmtpClient(hostSMTP)
                     {
-                        Port = (portSMTP), // Puerto SMTP según tu proveedor de correo
+                        Port = portSMTP, // Puerto SMTP según tu proveedor de correo
                         UseDefaultCredentials = false,
                         Credentials = new System.Net.NetworkCredential(usuarioSMTP, passwordSMTP),
                         EnableSsl = true,
@@ -435,7 +435,7 @@ body.AppendLine("</html>");
 
                     var smtpClient = new System.Net.Mail.SmtpClient(hostSMTP)
                     {
-                        Port = (portSMTP), // Puerto SMTP según tu proveedor de correo
+                        Port = portSMTP, // Puerto SMTP según tu proveedor de correo
                         UseDefaultCredentials = false,
                         Credentials = new System.Net.NetworkCredential(usuarioSMTP, passwordSMTP),
                         EnableSsl = true,
