@@ -226,11 +226,11 @@ namespace Privenex.AvisodeCargaApiNet.Controllers
         private string CampoMensajeLog(HttpRequestMessage rs, string Detalle)
         {
             string mensaje = string.Empty;
-            var AbsoluteUri = rs.RequestUri.LocalPath;
+            var endpoint = rs.RequestUri.LocalPath;
             string data = rs.Headers.Authorization.Parameter;
             string[] arrayTokenWToken = data.Split(':');
             string usuario = arrayTokenWToken[1];
-            mensaje = AbsoluteUri + " - [" + usuario + "] - " + Detalle;
+            mensaje = endpoint + " - [" + usuario + "] - " + Detalle;
             return mensaje;
         }
 
