@@ -45,50 +45,50 @@ namespace Privenex.MyMaria.KitSock
                         
             
 
-            AfipSessionStatus respuesta1 = null;
+            AfipSessionStatus respuestaLogin = null;
             
            
             AfipSessionInfo getSessionInfoRes = getSessionInfo(cuitLogin);
             if(getSessionInfoRes.statusCode != 200){
 
-               respuesta1 = afipSessionManagerLogin(cuitLogin, clave);
-               if (respuesta1 == null || respuesta1.statusCode != 200)
+               respuestaLogin = afipSessionManagerLogin(cuitLogin, clave);
+               if (respuestaLogin == null || respuestaLogin.statusCode != 200)
                {
-                   return new RespuestaKitSock(false, respuesta1?.responseObject?.message);
+                   return new RespuestaKitSock(false, respuestaLogin?.responseObject?.message);
                }
             }
             else{
                 if (getSessionInfoRes.responseObject == null)
                 {
-                   respuesta1 = afipSessionManagerLogin(cuitLogin, clave);
-                    if (respuesta1 != null)
+                   respuestaLogin = afipSessionManagerLogin(cuitLogin, clave);
+                    if (respuestaLogin != null)
                     {
-                        if (respuesta1.statusCode != 200)
+                        if (respuestaLogin.statusCode != 200)
                         {
-                            if (respuesta1.responseObject == null)
+                            if (respuestaLogin.responseObject == null)
                             {
                                 Console.WriteLine("Error");
                                 return new RespuestaKitSock(false, "Error no controlados, el objeto responseObject null. ");
                             }
-                            if (respuesta1.responseObject.code == 250)
+                            if (respuestaLogin.responseObject.code == 250)
                             {
                                 Console.WriteLine("Error");
-                                return new RespuestaKitSock(false, respuesta1.responseObject.message);
+                                return new RespuestaKitSock(false, respuestaLogin.responseObject.message);
                             }
-                            else if (respuesta1.responseObject.code == 4)
+                            else if (respuestaLogin.responseObject.code == 4)
                             {
                                 Console.WriteLine("Error");
-                                return new RespuestaKitSock(false, respuesta1.responseObject.message);
+                                return new RespuestaKitSock(false, respuestaLogin.responseObject.message);
                             }
                             else
                             {
                                 Console.WriteLine("Error");
-                                return new RespuestaKitSock(false, respuesta1.responseObject.message);
+                                return new RespuestaKitSock(false, respuestaLogin.responseObject.message);
                             }
                         }
                         else
                         {
-                            return new RespuestaKitSock(true, respuesta1.responseObject?.message);
+                            return new RespuestaKitSock(true, respuestaLogin.responseObject?.message);
                         }
                     }
 
@@ -96,7 +96,7 @@ namespace Privenex.MyMaria.KitSock
 
             }
             
-            return new RespuestaKitSock(true, respuesta1?.responseObject?.message);
+            return new RespuestaKitSock(true, respuestaLogin?.responseObject?.message);
 
             
         

@@ -171,9 +171,9 @@ namespace Privenex.MyMaria.KitSock
                 kitRegistro = login.getKitMariaRegistro(cuitLogin, cuitDespa);
                 if (kitRegistro == null)
                 {
-                    string temp1 = "404 - Error de acceso al Session manager.";
-                    MyLog.getLog("PrivenexMyMariaKitSock").Debug(temp1 + "");
-                    return new RespuestaKitSock(false, temp1);
+                    string mensaje = "404 - Error de acceso al Session manager.";
+                    MyLog.getLog("PrivenexMyMariaKitSock").Debug(mensaje + "");
+                    return new RespuestaKitSock(false, mensaje);
                 }
                 TokenKit token_kit = login.getTokenKit(kitRegistro);
 
@@ -238,12 +238,12 @@ namespace Privenex.MyMaria.KitSock
                         respuestaCaratula.Caratula.CuitImpoExpo);
                     if (despachosObj.Result.Exito)
                     {
-                        System.Collections.Generic.IEnumerable<DespachosOficializados> result2 = despachosObj.ListDespachosOficializados;
-                        result2 = result2.Where(d => d.Despacho.Equals(despacho)); // --> filtro por:  despacho
-                        if (result2.Count() == 1)
+                        System.Collections.Generic.IEnumerable<DespachosOficializados> oficializados = despachosObj.ListDespachosOficializados;
+                        oficializados = oficializados.Where(d => d.Despacho.Equals(despacho)); // --> filtro por:  despacho
+                        if (oficializados.Count() == 1)
                         {
                             result.setResultado(true, "OK");
-                            result.DespachoOficializado = result2.First();
+                            result.DespachoOficializado = oficializados.First();
                             return result;
                         }
                     }
@@ -826,9 +826,9 @@ namespace Privenex.MyMaria.KitSock
                     for (short i = 1; i < lineas; i++)
                     {
                         var tempCIE = new ConsultaCIE();
-                        string[] original1 = respuestaKit.GetField(i, 0).Split(new Char[] { '@' });
-                        tempCIE.CCIE = original1[0];
-                        tempCIE.LCIE = original1[1];
+                        string[] campos = respuestaKit.GetField(i, 0).Split(new Char[] { '@' });
+                        tempCIE.CCIE = campos[0];
+                        tempCIE.LCIE = campos[1];
                         response.consultaAeroPuertos.Add(tempCIE);
                     }
                     return response;
@@ -872,13 +872,13 @@ namespace Privenex.MyMaria.KitSock
                     for (short i = 1; i < lineas; i++)
                     {
                         var tempPOR = new ConsultaPOR();
-                        string[] originalPOR1 = respuestaKit.GetField(i, 0).Split(new Char[] { '@' });
-                        tempPOR.CPOR = originalPOR1[0];
-                        tempPOR.LPOR = originalPOR1[1];
-                        tempPOR.CPORPAY = originalPOR1[2];
-                        tempPOR.CPORIND = originalPOR1[3];
-                        tempPOR.DPOREFF = originalPOR1[4];
-                        tempPOR.DPORFIN = originalPOR1[5];
+                        string[] campos = respuestaKit.GetField(i, 0).Split(new Char[] { '@' });
+                        tempPOR.CPOR = campos[0];
+                        tempPOR.LPOR = campos[1];
+                        tempPOR.CPORPAY = campos[2];
+                        tempPOR.CPORIND = campos[3];
+                        tempPOR.DPOREFF = campos[4];
+                        tempPOR.DPORFIN = campos[5];
                         tempPOR.ADUANA = aduana;
                         response.consultaPuertos.Add(tempPOR);
                     }
@@ -923,16 +923,16 @@ namespace Privenex.MyMaria.KitSock
                     for (short i = 1; i < lineas; i++)
                     {
                         ConsultaMAG tempMAG = new ConsultaMAG();
-                        string[] original1 = respuestaKit.GetField(i, 0).Split(new Char[] { '@' });
-                        tempMAG.CMAGCODBUR = original1[0];
-                        tempMAG.CMAG = original1[1];
-                        tempMAG.TMAG = original1[2];
-                        tempMAG.LMAG = original1[3];
-                        tempMAG.CMAGDEPVIR = original1[4];
-                        tempMAG.CMAGIND = original1[5];
-                        tempMAG.DMAGEFF = original1[6];
-                        tempMAG.DMAGFIN = original1[7];
-                        tempMAG.CMAGINDZF = original1[8];
+                        string[] campos = respuestaKit.GetField(i, 0).Split(new Char[] { '@' });
+                        tempMAG.CMAGCODBUR = campos[0];
+                        tempMAG.CMAG = campos[1];
+                        tempMAG.TMAG = campos[2];
+                        tempMAG.LMAG = campos[3];
+                        tempMAG.CMAGDEPVIR = campos[4];
+                        tempMAG.CMAGIND = campos[5];
+                        tempMAG.DMAGEFF = campos[6];
+                        tempMAG.DMAGFIN = campos[7];
+                        tempMAG.CMAGINDZF = campos[8];
                         response.consultaTablaMAG.Add(tempMAG);
                     }
                     return response;

@@ -34,23 +34,23 @@ namespace Privenex.MyMaria.KitSock
                 return false;
             }
             
-            int hora2;
+            int horas;
 
-            if  (!int.TryParse(hs[0],out hora2)){
+            if  (!int.TryParse(hs[0],out horas)){
                 return false;
             }
-            int min2;
-            if (!int.TryParse(hs[1], out min2))
+            int minutos;
+            if (!int.TryParse(hs[1], out minutos))
             {
                 return false;
             }
 
-            if (hora2 <0 || hora2 >=24)
+            if (horas <0 || horas >=24)
             {
                 return false;
             }
 
-            if (min2 <0 || min2 >= 60)
+            if (minutos <0 || minutos >= 60)
             {
                 return false;
             }
